@@ -1,0 +1,121 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using System.Collections;
+
+/// <summary>
+/// Shared scene base for the loading overlay, error dialogs, network checks and login form checks.
+/// </summary>
+public class BaseScene : MonoBehaviour
+{
+    private readonly float DURATION_WAIT_TO_HIDE_LOADING = 0.3f;
+
+    /// <summary>
+    /// Clears any current overlay, then shows the full overlay for 0.3 s. The wait runs on this
+    /// object, so destroying it stops the coroutine before the overlay is hidden.
+    /// </summary>
+    protected void showSceneTransitionLoading()
+    {
+        Loading.hideLoading();
+        StartCoroutine(waitToHideLoading(DURATION_WAIT_TO_HIDE_LOADING));
+    }
+
+    private IEnumerator waitToHideLoading(float seconds)
+    {
+        Loading.showLoadingFull();
+        yield return new WaitForSeconds(seconds);
+        Loading.hideLoading();
+    }
+
+    protected void showDialogWithDefaultCallback(string title, string message)
+    {
+        OTPopup popup = OTPopup.createPopup(title, message, OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        popup.setCallBack(null, null, null);
+        popup.show();
+    }
+
+    /// <summary>
+    /// Pressing OK returns to the Login scene.
+    /// </summary>
+    protected void showDialogUnknownError()
+    {
+        OTPopup popup = OTPopup.createPopup("エラー", "もう一度ログインしてください", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        popup.setCallBack(delegate ()
+        {
+            SceneManager.LoadScene("Login");
+        }, null, null);
+        popup.show();
+    }
+
+    /// <summary>
+    /// Shows an error dialog when offline. Use isNetworkAvailableWithoutDialog for silent checks.
+    /// </summary>
+    protected bool isNetworkAvailable()
+    {
+        if(!ConnectionUtils.isNetworkAvailable())
+        {
+            showDialogWithDefaultCallback("エラー", "インターネット状況を\n確認する。");
+            return false;
+        }
+        return true;
+    }
+
+    protected bool isNetworkAvailableWithoutDialog()
+    {
+        if (!ConnectionUtils.isNetworkAvailable())
+        {
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// A null userName means a form without a name field, so only id and password are required.
+    /// userId and password must not be null. Emptiness is checked first, so a blank field gets the
+    /// "fill in all fields" message rather than a length error.
+    /// </summary>
+    protected bool areFieldsValid(string userName, string userId, string password)
+    {
+        if(userName == null)
+        {
+            if (userId.Trim().Length == 0 || password.Trim().Length == 0)
+            {
+                showDialogWithDefaultCallback("エラー", "全て項目を入力してください。");
+                return false;
+            }
+        }
+        else
+        {
+
+            if (userName.Trim().Length == 0 || userId.Trim().Length == 0 || password.Trim().Length == 0)
+            {
+                showDialogWithDefaultCallback("エラー", "全て項目を入力してください。");
+                return false;
+            }
+        }
+        
+
+        // Lengths are measured after Trim, so " abc " counts as 3 characters and is rejected.
+        if (userId.Trim().Length < 4 || userId.Trim().Length > 12)
+        {
+            showDialogWithDefaultCallback("エラー", "IDを4～12文字で\n入力してください。");
+            return false;
+        }
+
+        if (password.Trim().Length < 8 || password.Trim().Length > 16)
+        {
+            showDialogWithDefaultCallback("エラー", "パスワードを8～16文字で\n入力してください。");
+            return false;
+        }
+        // Spaces inside the trimmed password pass, because the allowed set includes the space
+        // character.
+        if (StringUtils.containsSpecialCharacters(password.Trim()))
+        {
+            showDialogWithDefaultCallback("エラー", "パスワードが正しくありません。");
+            return false;
+        }
+
+        return true;
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using System;
+
+using JsonFx.Json;
+
+[Serializable]
+public class CheckTokenResultEntity : IBaseResultEntity {
+
+	public string err_code;
+	public string err_msg;
+
+}

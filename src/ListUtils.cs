@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ListUtils
+{
+    /// <summary>
+    /// Returns the first index whose Id equals charId, or -1 if there is none. charId must not be
+    /// null, since Equals is called on it.
+    /// </summary>
+    public static int searchCharacterId(List<FriendListCharacterItem> list, string charId)
+    {
+        int index = -1;
+        for (int i = 0; i < list.Count; i++)
+        {
+            if (charId.Equals(list[i].Id))
+            {
+                return i;
+            }
+        }
+
+        return index;
+    }
+
+    public static bool isInList(List<int> list, int id)
+    {
+        for (int i = 0; i < list.Count; i++)
+        {
+            if (list[i] == id)
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+}

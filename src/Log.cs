@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Log : MonoBehaviour
+{
+    private static readonly string PREFIX = ">>> ";
+
+    public static void show(string message)
+    {
+        if (AppConfig.mode == AppConfig.Mode.DEBUG)
+        {
+            Debug.Log(PREFIX + message);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using System;
+
+using JsonFx.Json;
+
+[Serializable]
+public class RegisterResultEntity : IBaseResultEntity {
+
+	public string err_code;
+	public string err_msg;
+	public Data data;
+
+	[Serializable]
+	public class Data{
+		public Result result;
+	}
+
+	[Serializable]
+	public class Result {
+		
+		public string login_id;
+		public string full_name;
+
+        public int status;
+
+        public string updated_at;
+        public string created_at;
+        public int id;
+
+        public string token_id;
+        public string token_expire_date;
+        public string last_login;
+    }
+}

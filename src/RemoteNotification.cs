@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class RemoteNotification
+{
+    private static string fullClassName = "notification.UnityNotificationManager";
+    private static string mainActivityClassName = "com.unity3d.player.UnityPlayerNativeActivity";
+
+    public RemoteNotification()
+    {
+    }
+
+    public static void SetToggle(int status)
+    {
+        AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+        if (jc != null)
+        {
+            // The key name is passed exactly as written and must match the key the native side
+            // reads.
+            jc.CallStatic("SetToggle", "PLAYER_PRERS_TOOGLE", status);
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using UnityEngine;
+using System;
+using UnityEngine.SceneManagement;
+using System.Text.RegularExpressions;
+
+public class StringUtils
+{
+    /// <summary>
+    /// Allows only ASCII letters, digits and spaces. The empty string matches.
+    /// </summary>
+    private static readonly string REGEX_NORMAL_CHARACTERS = @"^[a-zA-Z0-9 ]*$";
+
+    /// <summary>
+    /// Any character outside that set, including non-ASCII letters, returns true.
+    /// </summary>
+    public static bool containsSpecialCharacters(string str)
+    {
+        Regex rg = new Regex(REGEX_NORMAL_CHARACTERS);
+        if (rg.IsMatch(str))
+        {
+            return false;
+        }
+        return true;
+    }
+
+    public static string generateUUID()
+    {
+        return Guid.NewGuid().ToString();
+    }
+
+    /// <summary>
+    /// Returns a delay in seconds, or an AlarmStatus code. "30分後に起こして" gives 1800 and "2時間後に起こして"
+    /// gives 7200. The cap is 12 hours (43200 s), so 721 minutes or 13 hours fail.
+    /// </summary>
+    public static int checkAlarmString(string alarmStr)
+    {
+        string partial1 = "分後に起こして";
+        string partial2 = "時間後に起こして";
+        if (alarmStr.Contains(partial1) || alarmStr.Contains(partial2))
+        {
+            int number = -1;
+            int maxTime = 12 * 60 * 60;
+            if (alarmStr.Contains(partial1))
+            {
+                number = parseInt(alarmStr, partial1);
+                if(number > 0 && number * 60 <= maxTime)
+                {
+                    return number * 60;
+                }
+                else
+                {
+                    return Constants.AlarmStatus.FAILURE;
+                }
+            }
+            else if (alarmStr.Contains(partial2))
+            {
+                number = parseInt(alarmStr, partial2);
+                if(number > 0 && number * 60 * 60 <= maxTime)
+                {
+                    return number * 60 * 60;
+                }
+                else
+                {
+                    return Constants.AlarmStatus.FAILURE;
+                }
+            }
+        }
+        else if (alarmStr.Equals("起こさなくて大丈夫") || alarmStr.Equals("起こさなくていい"))
+        {
+            return Constants.AlarmStatus.CANCEL;
+        }
+
+        return Constants.AlarmStatus.NONE;
+    }
+
+    /// <summary>
+    /// The phrase must end the string, so any text after it fails. Every occurrence of the phrase
+    /// is then removed and the rest must parse as an integer whole, so text before the number also
+    /// fails.
+    /// </summary>
+    private static int parseInt(string container, string partial)
+    {
+        int partialIndex = container.LastIndexOf(partial);
+        if(partialIndex + partial.Length < container.Length)
+        {
+            return Constants.AlarmStatus.FAILURE;
+        }
+        string str = container;
+        str = str.Replace(partial, string.Empty);
+        try
+        {
+            return Int32.Parse(str);
+        }
+        catch
+        {
+            return Constants.AlarmStatus.FAILURE;
+        }
+    }
+}
