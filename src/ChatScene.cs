@@ -402,6 +402,10 @@ public class ChatScene : BaseScene {
 		MessageQueueHelper.getInstance ().savedUnReadMessage (m_CharId, m_Messages.Count);
 	}
 
+	public void onBtnDialHistoryClick() {
+		SceneManager.LoadScene (Constants.SCENE_DIAL_HISTORY, LoadSceneMode.Additive);
+	}
+
 	public void onBtnSendClick() {
 		string inputFieldContent = InputField.text;
 		if (inputFieldContent != null && inputFieldContent.Trim().Length > 0) {

@@ -6,7 +6,7 @@ public class Log : MonoBehaviour
 
     public static void show(string message)
     {
-        if (AppConfig.mode == AppConfig.Mode.DEBUG)
+        if (AppConfig.mode == AppConfig.MODE.DEVELOPMENT)
         {
             Debug.Log(PREFIX + message);
         }

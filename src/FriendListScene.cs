@@ -1,0 +1,170 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+public class FriendListScene : BaseScene
+{
+
+    [SerializeField]
+    private GameObject m_GoListContainer;
+
+    [SerializeField]
+    private GameObject m_GoFriendListItem;
+
+    public static List<FriendListCharacterItem> s_Characters = new List<FriendListCharacterItem>();
+
+    void Start()
+    {
+        if (isNetworkAvailable())
+        {
+            checkToken(callGetFriendListAPI);
+        }
+    }
+
+    /// <summary>
+    /// Runs callAPI with the stored token, or with a new one after logging in again with the saved
+    /// id and password when the stored one is refused.
+    /// </summary>
+    private void checkToken(System.Action<string> callAPI)
+    {
+        string token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
+        Loading.showLoadingFull();
+        StartCoroutine(APIManager.getInstance().checkToken(token, (IBaseResultEntity checkTokenBaseResultEntity, string errorMsg) =>
+            {
+                CheckTokenResultEntity checkTokenResultEntity = (CheckTokenResultEntity)checkTokenBaseResultEntity;
+                if (checkTokenResultEntity != null)
+                {
+                    if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
+                    {
+                        callAPI(token);
+                    }
+                    else
+                    {
+                        // renew token
+                        StartCoroutine(APIManager.getInstance().logIn(DBManager.getStringValue(Constants.PLAYER_PREFS_USER_ID), DBManager.getStringValue(Constants.PLAYER_PREFS_PASSWORD), (IBaseResultEntity loginBaseResultEntity, string errorMessage) =>
+                            {
+                                LoginResultEntity loginResultEntity = (LoginResultEntity)loginBaseResultEntity;
+                                if (loginResultEntity != null && loginResultEntity.data.result != null)
+                                {
+                                    DBManager.saveUserInfo(loginResultEntity, null);
+                                    Log.show("Renew token");
+                                    callAPI(DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN));
+                                }
+                                else
+                                {
+                                    Loading.hideLoading();
+                                    showDialogUnknownError();
+                                }
+                            }));
+                    }
+                }
+                else
+                {
+                    Loading.hideLoading();
+                    showDialogUnknownError();
+                }
+            }));
+    }
+
+    private void callGetFriendListAPI(string token)
+    {
+        StartCoroutine(APIManager.getInstance().getFriendList(token, (IBaseResultEntity resultEntity, string errorMsg) =>
+            {
+                Loading.hideLoading();
+                if (resultEntity != null)
+                {
+                    GetFriendListResultEntity getFriendListResultEntity = (GetFriendListResultEntity)resultEntity;
+                    if (getFriendListResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
+                    {
+                        showFriendList(getFriendListResultEntity.data.result, token);
+                    }
+                    else
+                    {
+                        showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, getFriendListResultEntity.err_msg);
+                    }
+                }
+                else
+                {
+                    showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, errorMsg);
+                }
+            }));
+    }
+
+    private void showFriendList(List<GetFriendListResultEntity.Item> friends, string token)
+    {
+        for (int i = m_GoListContainer.transform.childCount - 1; i >= 0; i--)
+        {
+            Destroy(m_GoListContainer.transform.GetChild(i).gameObject);
+        }
+        s_Characters.Clear();
+
+        for (int i = 0; i < friends.Count; i++)
+        {
+            GameObject itemObject = Instantiate(m_GoFriendListItem, m_GoListContainer.transform, false) as GameObject;
+            FriendListCharacterItem item = itemObject.GetComponent<FriendListCharacterItem>();
+            item.setData(friends[i], i);
+            item.Callback = () =>
+            {
+                ChatScene.s_Character = item;
+                SceneManager.LoadScene(Constants.SCENE_CHAT, LoadSceneMode.Additive);
+            };
+            s_Characters.Add(item);
+
+            MessageQueueHelper.getInstance().addNewMessageQueue(item.Id.ToString());
+            callGetNoticeAPI(item, token);
+        }
+
+        StartCoroutine(showPendingMessagesCount());
+    }
+
+    private void callGetNoticeAPI(FriendListCharacterItem item, string token)
+    {
+        StartCoroutine(APIManager.getInstance().getNotice(item.Id.ToString(), token, (IBaseResultEntity resultEntity, string errorMsg) =>
+            {
+                GetNoticeResultEntity getNoticeResultEntity = (GetNoticeResultEntity)resultEntity;
+                if (getNoticeResultEntity != null && getNoticeResultEntity.data != null && getNoticeResultEntity.data.result != null)
+                {
+                    item.Notifications.Clear();
+                    foreach (GetNoticeResultEntity.Item notice in getNoticeResultEntity.data.result)
+                    {
+                        item.Notifications.Add(new FriendListCharacterItem.NotificationItem(notice.id, notice.comment, notice.url, notice.picture,
+                            notice.char_tel_id, notice.tel_name, notice.char_img, notice.voice_data));
+                    }
+                }
+                else
+                {
+                    Log.show("No notice for charId = " + item.Id + " " + errorMsg);
+                }
+            }));
+    }
+
+    /// <summary>
+    /// Waits one frame, so that each item's own Start (which hides the count) has run.
+    /// </summary>
+    private IEnumerator showPendingMessagesCount()
+    {
+        yield return null;
+
+        foreach (FriendListCharacterItem item in s_Characters)
+        {
+            int count = DBManager.getIntValue(Constants.PLAYER_PRERS_CHARACTER_UNREAD_MESSAGES_COUNT + item.Id);
+            if (count > 0)
+            {
+                item.GameObjectPendingMessagesCountContainer.SetActive(true);
+                item.TxtPendingMessagesCount.text = count.ToString();
+            }
+        }
+        MessageQueueHelper.getInstance().updateBadgeNumber();
+    }
+
+    public void onBtnSearchClick()
+    {
+        SceneManager.LoadScene(Constants.SCENE_SEARCH);
+    }
+
+    public void onBtnUpdateInfoClick()
+    {
+        SceneManager.LoadScene(Constants.SCENE_UPDATE_INFO);
+    }
+}

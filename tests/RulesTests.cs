@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rules the jobs rest on: alarm phrases, the form checks, dates, lists, read notices and
+/// unread counts, the chat history groups, the dialog's buttons, the server's refusals.
+/// </summary>
+public class RulesTests : AppTest
+{
+    private class FormProbe : BaseScene
+    {
+        public bool check(string userName, string userId, string password)
+        {
+            return areFieldsValid(userName, userId, password);
+        }
+    }
+
+    [Theory]
+    [InlineData("30分後に起こして", 1800)]
+    [InlineData("12時間後に起こして", 43200)]
+    [InlineData("721分後に起こして", -1)]
+    [InlineData("13時間後に起こして", -1)]
+    [InlineData("0分後に起こして", -1)]
+    [InlineData("あと30分後に起こして", -1)]
+    [InlineData("30分後に起こしてね", -1)]
+    [InlineData("起こさなくて大丈夫", -2)]
+    [InlineData("起こさなくていい", -2)]
+    [InlineData("おはよう", 0)]
+    public void alarmPhrasesGiveSecondsOrAStatus(string text, int expected)
+    {
+        Assert.Equal(expected, StringUtils.checkAlarmString(text));
+    }
+
+    [Theory]
+    [InlineData("", false)]
+    [InlineData("pass word1", false)]
+    [InlineData("password!", true)]
+    [InlineData("パスワード", true)]
+    public void onlyLettersDigitsAndSpacesAreNotSpecial(string text, bool expected)
+    {
+        Assert.Equal(expected, StringUtils.containsSpecialCharacters(text));
+    }
+
+    [Theory]
+    [InlineData(null, " ", "password1", Constants.DIALOG_ERROR_EMPTY_FIELD)]
+    [InlineData(" ", "user1", "password1", Constants.DIALOG_ERROR_EMPTY_FIELD)]
+    [InlineData(null, " abc ", "password1", Constants.DIALOG_ERROR_ID_4_12_CHARACTERS)]
+    [InlineData(null, "user12345678x", "password1", Constants.DIALOG_ERROR_ID_4_12_CHARACTERS)]
+    [InlineData(null, "user1", "password1234567890", Constants.DIALOG_ERROR_PASSWORD_8_16_CHARACTERS)]
+    [InlineData(null, "user1", "password!", Constants.DIALOG_ERROR_PASSWORD_CONTAINS_SPECIAL_CHARACTERS)]
+    [InlineData("太郎", "user1", " pass word ", null)]
+    public void formChecksShowTheFirstFailingRule(string userName, string userId, string password, string message)
+    {
+        FormProbe probe = new GameObject("Form").AddComponent<FormProbe>();
+
+        Assert.Equal(message == null, probe.check(userName, userId, password));
+        if (message != null)
+        {
+            Assert.Contains("text m_TxtMessage: " + message, screen());
+        }
+    }
+
+    [Fact]
+    public void datesParseTheServerFormatOnly()
+    {
+        Assert.Equal("2026.12.14", DateTimeUtils.parseDateTimeToString(DateTimeUtils.parseStringToDateTime("2026-12-14 09:05:00")));
+        Assert.Throws<InvalidCastException>(() => DateTimeUtils.parseStringToDateTime("2026/12/14"));
+        Assert.Throws<InvalidCastException>(() => DateTimeUtils.parseStringToDateTime(null));
+    }
+
+    [Fact]
+    public void readNoticesAreSavedOnceAndNotShownAgain()
+    {
+        MessageQueueHelper helper = MessageQueueHelper.getInstance();
+        helper.addReadNotification("7", 3);
+        helper.addReadNotification("7", 3);
+        helper.addReadNotification("7", 5);
+
+        Assert.Equal(new List<int> { 3, 5 }, helper.getSavedNotifications("7").Ids);
+        Assert.Empty(helper.getSavedNotifications("8").Ids);
+        Assert.True(ListUtils.isInList(helper.getSavedNotifications("7").Ids, 5));
+        Assert.False(ListUtils.isInList(helper.getSavedNotifications("7").Ids, 4));
+    }
+
+    [Fact]
+    public void chatHistoryComesNewestGroupFirstThenOlderGroupsThenNull()
+    {
+        ChatMessageManager manager = ChatMessageManager.getInstance();
+        Assert.Empty(manager.initFetching("9").list_message);
+        for (int i = 0; i < 25; i++)
+        {
+            manager.addMessage(new ChatMessageModel("m" + i, true, ChatMessageModel.ChatMessageTypeEnum.TEXT), true);
+        }
+        manager.addMessage(new ChatMessageModel("101", "img", "voice", false, ChatMessageModel.ChatMessageTypeEnum.CALL), true);
+        manager.initFetching("10");
+        manager.addMessage(new ChatMessageModel("other", true, ChatMessageModel.ChatMessageTypeEnum.TEXT), true);
+
+        List<string> seen = new List<string>();
+        for (ChatMessageGroupModel group = manager.initFetching("9"); group != null; group = manager.fetchOlderMessageGroup())
+        {
+            List<string> texts = group.list_message.ConvertAll(message => message.message);
+            texts.AddRange(seen);
+            seen = texts;
+        }
+        Assert.Equal(26, seen.Count);
+        Assert.Equal("m0", seen[0]);
+        Assert.Equal("voice", seen[25]);
+        ChatMessageModel call = manager.initFetching("9").list_message.FindLast(message => true);
+        Assert.Equal(ChatMessageModel.ChatMessageTypeEnum.CALL, call.type);
+        Assert.Equal("101", call.charTelId);
+        Assert.Equal("img", call.avatar);
+    }
+
+    [Fact]
+    public void popupButtonsCarryTheirLabelsCloseAndCallTheirCallback()
+    {
+        List<string> pressed = new List<string>();
+        OTPopup popup = OTPopup.createPopup("題", "本文", OTPopup.ButtonType.OK, OTPopup.ButtonType.CANCEL, OTPopup.ButtonType.NONE);
+        popup.setCallBack(() => pressed.Add("ok"), () => pressed.Add("cancel"), null);
+        popup.show();
+        frames(0.1);
+        Assert.Contains("\"" + Constants.BUTTON_OK + "\"", screen());
+        Assert.DoesNotContain("m_Btn3", screen());
+
+        tap(Constants.BUTTON_CANCEL);
+        frames(0.1);
+        Assert.Equal(new List<string> { "cancel" }, pressed);
+        Assert.DoesNotContain("本文", screen());
+
+        OTPopup plain = OTPopup.createPopup("題", "二つ目", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        plain.setCallBack(null, null, null);
+        plain.show();
+        tap(Constants.BUTTON_OK);
+        frames(0.1);
+        Assert.DoesNotContain("二つ目", screen());
+    }
+
+    [Fact]
+    public void serverRefusesWhatTheAppShows()
+    {
+        string[] user = registerUser();
+        string token = user[2];
+        Func<string, string> code = json => JsonUtility.FromJson<CheckTokenResultEntity>(json).err_code;
+
+        Assert.NotEqual("0", code(post("/api/v1/user-entry", null, "login_id", user[0], "password", "password1", "full_name", "x")));
+        Assert.NotEqual("0", code(post("/api/v1/user-login", null, "login_id", user[0], "password", "password2")));
+        Assert.NotEqual("0", code(get("/api/v1/search-friend-character?keyword=だれ", token)));
+        Assert.NotEqual("0", code(post("/api/v1/add-friend-character", token, "character_id", "1")));
+        Assert.NotEqual("0", code(post("/api/v1/add-friend-character", token, "character_id", "99")));
+        Assert.NotEqual("0", code(post("/api/v1/set-voice-history?voice_id=999", token, "", "")));
+        post("/api/v1/user-login", null, "login_id", user[0], "password", user[1]);
+        Assert.Equal(APIManager.ERROR_CODE_TOKEN_HAS_BEEN_EXPIRED, code(get("/api/v1/get-friend", token)));
+    }
+}
