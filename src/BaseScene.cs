@@ -71,6 +71,51 @@ public class BaseScene : MonoBehaviour
     }
 
     /// <summary>
+    /// Runs callAPI with the stored token, or with a new one after logging in again with the saved
+    /// id and password when the stored one is refused.
+    /// </summary>
+    protected void checkToken(System.Action<string> callAPI)
+    {
+        string token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
+        Loading.showLoadingFull();
+        StartCoroutine(APIManager.getInstance().checkToken(token, (IBaseResultEntity checkTokenBaseResultEntity, string errorMsg) =>
+            {
+                CheckTokenResultEntity checkTokenResultEntity = (CheckTokenResultEntity)checkTokenBaseResultEntity;
+                if (checkTokenResultEntity != null)
+                {
+                    if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
+                    {
+                        callAPI(token);
+                    }
+                    else
+                    {
+                        // renew token
+                        StartCoroutine(APIManager.getInstance().logIn(DBManager.getStringValue(Constants.PLAYER_PREFS_USER_ID), DBManager.getStringValue(Constants.PLAYER_PREFS_PASSWORD), (IBaseResultEntity loginBaseResultEntity, string errorMessage) =>
+                            {
+                                LoginResultEntity loginResultEntity = (LoginResultEntity)loginBaseResultEntity;
+                                if (loginResultEntity != null && loginResultEntity.data.result != null)
+                                {
+                                    DBManager.saveUserInfo(loginResultEntity, null);
+                                    Log.show("Renew token");
+                                    callAPI(DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN));
+                                }
+                                else
+                                {
+                                    Loading.hideLoading();
+                                    showDialogUnknownError();
+                                }
+                            }));
+                    }
+                }
+                else
+                {
+                    Loading.hideLoading();
+                    showDialogUnknownError();
+                }
+            }));
+    }
+
+    /// <summary>
     /// A null userName means a form without a name field, so only id and password are required.
     /// userId and password must not be null. Emptiness is checked first, so a blank field gets the
     /// "fill in all fields" message rather than a length error.

@@ -24,46 +24,6 @@ public class SearchScene : BaseScene
         m_GoResult.SetActive(false);
     }
 
-    private void checkToken(System.Action<string> callAPI)
-    {
-        string token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
-        Loading.showLoadingFull();
-        StartCoroutine(APIManager.getInstance().checkToken(token, (IBaseResultEntity checkTokenBaseResultEntity, string errorMsg) =>
-            {
-                CheckTokenResultEntity checkTokenResultEntity = (CheckTokenResultEntity)checkTokenBaseResultEntity;
-                if (checkTokenResultEntity != null)
-                {
-                    if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
-                    {
-                        callAPI(token);
-                    }
-                    else
-                    {
-                        // renew token
-                        StartCoroutine(APIManager.getInstance().logIn(DBManager.getStringValue(Constants.PLAYER_PREFS_USER_ID), DBManager.getStringValue(Constants.PLAYER_PREFS_PASSWORD), (IBaseResultEntity loginBaseResultEntity, string errorMessage) =>
-                            {
-                                LoginResultEntity loginResultEntity = (LoginResultEntity)loginBaseResultEntity;
-                                if (loginResultEntity != null && loginResultEntity.data.result != null)
-                                {
-                                    DBManager.saveUserInfo(loginResultEntity, null);
-                                    Log.show("Renew token");
-                                    callAPI(DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN));
-                                }
-                                else
-                                {
-                                    Loading.hideLoading();
-                                    showDialogUnknownError();
-                                }
-                            }));
-                    }
-                }
-                else
-                {
-                    Loading.hideLoading();
-                    showDialogUnknownError();
-                }
-            }));
-    }
     public void onBtnSearchClick()
     {
         string keyword = m_InputFieldKeyword.text.Trim();
