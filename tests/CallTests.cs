@@ -7,21 +7,6 @@ using Xunit;
 /// </summary>
 public class CallTests : AppTest
 {
-    private string[] m_User;
-
-    private void openQuietChat()
-    {
-        m_User = registerUser();
-        DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + "1", Constants.Completion.TRUE);
-        for (int id = 1; id <= 4; id++)
-        {
-            MessageQueueHelper.getInstance().addReadNotification("1", id);
-        }
-        start(Constants.SCENE_FRIEND_LIST);
-        tap("さくら");
-        until(() => loaded(Constants.SCENE_CHAT));
-    }
-
     private static string history()
     {
         return get("/api/v1/get-voice-history?char_id=1", DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN)).Replace(" ", "");

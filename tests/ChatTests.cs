@@ -13,22 +13,6 @@ public class ChatTests : AppTest
         return Scenes.find(Host.Roots().First(root => root.name == Constants.SCENE_CHAT).transform, "m_GoMessageContainer").childCount;
     }
 
-    /// <summary>
-    /// さくら's greeting and notices already seen, so the chat opens quiet.
-    /// </summary>
-    private void openQuietChat()
-    {
-        registerUser("太郎");
-        DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + "1", Constants.Completion.TRUE);
-        for (int id = 1; id <= 4; id++)
-        {
-            MessageQueueHelper.getInstance().addReadNotification("1", id);
-        }
-        start(Constants.SCENE_FRIEND_LIST);
-        tap("さくら");
-        until(() => loaded(Constants.SCENE_CHAT));
-    }
-
     private void send(string text)
     {
         type("m_InputField", text);

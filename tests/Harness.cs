@@ -195,5 +195,21 @@ public abstract class AppTest : IDisposable
         until(() => loaded(expectedScene));
     }
 
+    /// <summary>
+    /// さくら's greeting and notices already seen, so the chat opens quiet.
+    /// </summary>
+    protected void openQuietChat()
+    {
+        registerUser("太郎");
+        DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + "1", Constants.Completion.TRUE);
+        for (int id = 1; id <= 4; id++)
+        {
+            MessageQueueHelper.getInstance().addReadNotification("1", id);
+        }
+        start(Constants.SCENE_FRIEND_LIST);
+        tap("さくら");
+        until(() => loaded(Constants.SCENE_CHAT));
+    }
+
     #endregion
 }
