@@ -49,8 +49,7 @@ namespace Player
                     this.scroll(scroll[0], float.Parse(scroll[1], System.Globalization.CultureInfo.InvariantCulture));
                     break;
                 case "send":
-                    string[] message = rest.Split(' ', 3);
-                    send(message[0], message[1], message.Length > 2 ? message[2] : null);
+                    send(rest);
                     break;
                 case "screen":
                     Console.Write(screen());
@@ -109,30 +108,37 @@ namespace Player
         }
 
         /// <summary>
-        /// A message from the phone's native side: calls the method on each component of the object.
+        /// A message from the phone's native side, "OBJECT METHOD ARG": calls the method on each
+        /// component of the object. The object's name may hold spaces ("Local Push Notification").
         /// </summary>
-        public bool send(string objectName, string method, string argument)
+        public bool send(string words)
         {
-            foreach (GameObject root in Host.Roots().ToList())
+            string[] parts = words.Split(' ');
+            for (int i = parts.Length - 1; i > 0; i--)
             {
-                Transform target = root.name == objectName ? root.transform : Scenes.find(root.transform, objectName);
-                if (target == null)
+                foreach (GameObject root in Host.Roots().ToList())
                 {
-                    continue;
-                }
-                bool sent = false;
-                foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>())
-                {
-                    MethodInfo info = script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (info != null)
+                    string name = string.Join(" ", parts, 0, i);
+                    Transform target = root.name == name ? root.transform : Scenes.find(root.transform, name);
+                    if (target == null)
                     {
-                        info.Invoke(script, info.GetParameters().Length == 0 ? null : new object[] { argument });
-                        sent = true;
+                        continue;
                     }
+                    object[] argument = { i + 1 < parts.Length ? string.Join(" ", parts, i + 1, parts.Length - i - 1) : null };
+                    bool sent = false;
+                    foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>())
+                    {
+                        MethodInfo method = script.GetType().GetMethod(parts[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (method != null)
+                        {
+                            method.Invoke(script, method.GetParameters().Length == 0 ? null : argument);
+                            sent = true;
+                        }
+                    }
+                    return sent;
                 }
-                return sent;
             }
-            Console.WriteLine("[player] no object " + objectName);
+            Console.WriteLine("[player] no object in: " + words);
             return false;
         }
 

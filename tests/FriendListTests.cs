@@ -52,7 +52,7 @@ public class FriendListTests : AppTest
         DBManager.setValue(Constants.PLAYER_PREFS_READ_TERMS_OF_USE, Constants.Completion.FALSE);
         start(Constants.SCENE_TERMS_OF_USE);
 
-        Assert.True(m_Commands.send("Local Push Notification", "HandleNIFTYNotification", "news"));
+        Assert.True(m_Commands.send("Local Push Notification HandleNIFTYNotification news"));
 
         until(() => loaded(Constants.SCENE_FRIEND_LIST));
         untilShown("さくら");

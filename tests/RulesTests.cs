@@ -85,6 +85,28 @@ public class RulesTests : AppTest
     }
 
     [Fact]
+    public void unreadCountsFollowTheQueueAndTheBadgeSumsThem()
+    {
+        registerUser();
+        start(Constants.SCENE_FRIEND_LIST);
+        until(() => FriendListScene.s_Characters.Count == 2 && FriendListScene.s_Characters[0].Notifications.Count == 4);
+        FriendListCharacterItem item = FriendListScene.s_Characters[0];
+        ChatScene.s_Character = item;
+        ChatMessageManager.getInstance().initFetching("1");
+        MessageQueueHelper helper = MessageQueueHelper.getInstance();
+
+        helper.showNotifications("1");
+        helper.showNotifications("1");
+        Assert.Equal("4", item.TxtPendingMessagesCount.text);
+        Assert.EndsWith("SetBadgeNumber(4)", Host.NativeCalls[Host.NativeCalls.Count - 1]);
+        helper.removeMessageFromQueue("1");
+        Assert.Equal("3", item.TxtPendingMessagesCount.text);
+        helper.resetMessageQueue("1");
+        Assert.False(item.GameObjectPendingMessagesCountContainer.activeSelf);
+        Assert.EndsWith("SetBadgeNumber(0)", Host.NativeCalls[Host.NativeCalls.Count - 1]);
+    }
+
+    [Fact]
     public void chatHistoryComesNewestGroupFirstThenOlderGroupsThenNull()
     {
         ChatMessageManager manager = ChatMessageManager.getInstance();
