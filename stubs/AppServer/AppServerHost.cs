@@ -1,3 +1,4 @@
+// Working replacement of the app's server: its endpoints over users, tokens, friends and call history in memory and the characters of AppServerData.json.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;

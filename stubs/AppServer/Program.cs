@@ -1,4 +1,4 @@
-// A working replacement of the chat app's HTTP server, for local runs and tests (see DESIGN.md).
+// A working replacement of the chat app's HTTP server, for local runs and tests (see README.md).
 using System;
 using Microsoft.Extensions.Hosting;
 
