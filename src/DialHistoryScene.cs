@@ -74,7 +74,7 @@ public class DialHistoryScene : BaseScene
             item.setData(call);
             item.Callback = () =>
             {
-                DialScene.setDataFromDialHistory(DialScene.FromScene.DIAL_HISTORY, item.CharTelId.ToString(), call.char_img, call.tel_name, call.voice_data);
+                DialScene.setDataFromDialHistory(DialScene.FromScene.DIAL_HISTORY, item.CharTelId.ToString(), call.char_img, item.TxtContent.text, item.SoundUrl);
                 SceneManager.LoadScene(Constants.SCENE_DIAL, LoadSceneMode.Additive);
             };
         }
