@@ -9,15 +9,23 @@ namespace Player
 {
     /// <summary>
     /// The start: registers the scenes, loads Home and runs the frames in real time, taking the
-    /// user's touches as commands from standard input. Options: --alarm CHARID, --prefs FILE.
+    /// user's touches as commands from standard input. Options: --alarm CHARID, --prefs FILE, --offline.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            for (int i = 0; i + 1 < args.Length; i++)
+            for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--alarm")
+                if (args[i] == "--offline")
+                {
+                    Application.internetReachability = NetworkReachability.NotReachable;
+                }
+                else if (i + 1 == args.Length)
+                {
+                    break;
+                }
+                else if (args[i] == "--alarm")
                 {
                     Host.LaunchCharId = args[i + 1];
                 }

@@ -5,15 +5,10 @@ public class AudioManager
     private static AudioSource s_AudioSource;
 
     /// <summary>
-    /// Plays the clip at the Resources path name. An empty name or a missing clip plays nothing.
+    /// Plays the clip at the Resources path name. A missing clip plays nothing.
     /// </summary>
     public static void playEffect(string name, float volume, bool loop)
     {
-        if (string.IsNullOrEmpty(name))
-        {
-            return;
-        }
-
         AudioClip clip = Resources.Load<AudioClip>(name);
         if (clip == null)
         {

@@ -19,14 +19,6 @@ public class DialHistoryScene : BaseScene
         getDialHistory();
     }
 
-    void OnDestroy()
-    {
-        if (s_Instance == this)
-        {
-            s_Instance = null;
-        }
-    }
-
     public void getDialHistory()
     {
         if (isNetworkAvailable())
@@ -74,7 +66,7 @@ public class DialHistoryScene : BaseScene
             item.setData(call);
             item.Callback = () =>
             {
-                DialScene.setDataFromDialHistory(DialScene.FromScene.DIAL_HISTORY, item.CharTelId.ToString(), call.char_img, item.TxtContent.text, item.SoundUrl);
+                DialScene.setDataFromDialHistory(DialScene.FromScene.DIAL_HISTORY, item.CharTelId.ToString(), item.CharTelImg, item.TxtContent.text, item.SoundUrl);
                 SceneManager.LoadScene(Constants.SCENE_DIAL, LoadSceneMode.Additive);
             };
         }

@@ -399,7 +399,7 @@ public class DialScene : BaseScene
         }
         else if (s_FromScene == FromScene.ALARM_NOTIFICATION)
         {
-            SceneManager.LoadScene("FriendList", LoadSceneMode.Additive);
+            SceneManager.LoadScene("FriendList");
         }
     }
 }

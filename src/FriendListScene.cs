@@ -48,10 +48,6 @@ public class FriendListScene : BaseScene
 
     private void showFriendList(List<GetFriendListResultEntity.Item> friends, string token)
     {
-        for (int i = m_GoListContainer.transform.childCount - 1; i >= 0; i--)
-        {
-            Destroy(m_GoListContainer.transform.GetChild(i).gameObject);
-        }
         s_Characters.Clear();
 
         for (int i = 0; i < friends.Count; i++)
@@ -80,7 +76,6 @@ public class FriendListScene : BaseScene
                 GetNoticeResultEntity getNoticeResultEntity = (GetNoticeResultEntity)resultEntity;
                 if (getNoticeResultEntity != null && getNoticeResultEntity.data != null && getNoticeResultEntity.data.result != null)
                 {
-                    item.Notifications.Clear();
                     foreach (GetNoticeResultEntity.Item notice in getNoticeResultEntity.data.result)
                     {
                         item.Notifications.Add(new FriendListCharacterItem.NotificationItem(notice.id, notice.comment, notice.url, notice.picture,

@@ -12,7 +12,7 @@ public class ListUtils
         int index = -1;
         for (int i = 0; i < list.Count; i++)
         {
-            if (charId.Equals(list[i].Id))
+            if (charId.Equals(list[i].Id.ToString()))
             {
                 return i;
             }

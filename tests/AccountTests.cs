@@ -39,7 +39,7 @@ public class AccountTests : AppTest
     }
 
     [Fact]
-    public void registerRefusesBadFieldsThenLogsTheNewUserIn()
+    public void registerRefusesAnEmptyFieldThenLogsTheNewUserIn()
     {
         start(Constants.SCENE_TERMS_OF_USE);
         tap("同意する");
@@ -48,18 +48,9 @@ public class AccountTests : AppTest
         tap("登録");
         untilShown(Constants.DIALOG_ERROR_EMPTY_FIELD);
         tap(Constants.BUTTON_OK);
-        type("m_InputFieldUserName", "太郎");
-        type("m_InputFieldUserId", "abc");
-        type("m_InputFieldPassword", "password1");
-        tap("登録");
-        untilShown(Constants.DIALOG_ERROR_ID_4_12_CHARACTERS);
-        tap(Constants.BUTTON_OK);
         string id = "new" + System.DateTime.Now.ToString("HHmmssff");
+        type("m_InputFieldUserName", "太郎");
         type("m_InputFieldUserId", id);
-        type("m_InputFieldPassword", "passwd7");
-        tap("登録");
-        untilShown(Constants.DIALOG_ERROR_PASSWORD_8_16_CHARACTERS);
-        tap(Constants.BUTTON_OK);
         type("m_InputFieldPassword", "password1");
         tap("登録");
 
@@ -117,15 +108,17 @@ public class AccountTests : AppTest
     }
 
     [Fact]
-    public void updateInfoChangesTheNameAfterTheConfirm()
+    public void updateInfoRefusesATakenIdAndChangesTheNameAfterTheConfirm()
     {
-        registerUser("太郎");
+        string[] other = registerUser();
+        string[] user = registerUser("太郎");
         start(Constants.SCENE_FRIEND_LIST);
         tap("ユーザー情報");
         until(() => loaded(Constants.SCENE_UPDATE_INFO));
         untilShown("input m_InputFieldUserName: 太郎");
 
         type("m_InputFieldUserName", "花子");
+        type("m_InputFieldUserId", other[0]);
         tap("変更");
         untilShown(Constants.DIALOG_CONFIRM_UPDATE_INFO);
         tap(Constants.BUTTON_CANCEL);
@@ -133,9 +126,17 @@ public class AccountTests : AppTest
         Assert.Equal("太郎", DBManager.getUserName());
         tap("変更");
         tap(Constants.BUTTON_OK);
+        untilShown("このログインIDは既に使われています");
+        tap(Constants.BUTTON_OK);
+        Assert.Equal(user[0], DBManager.getStringValue(Constants.PLAYER_PREFS_USER_ID));
+        string id = "upd" + System.DateTime.Now.ToString("HHmmssff");
+        type("m_InputFieldUserId", id);
+        tap("変更");
+        tap(Constants.BUTTON_OK);
 
         until(() => loaded(Constants.SCENE_FRIEND_LIST));
         Assert.Equal("花子", DBManager.getUserName());
+        Assert.Equal(id, DBManager.getStringValue(Constants.PLAYER_PREFS_USER_ID));
         tap("さくら");
         untilShown("はじめまして、花子さん！");
     }

@@ -48,6 +48,7 @@ public class CallTests : AppTest
 
         tap("さくらからの電話");
         until(() => loaded(Constants.SCENE_DIAL));
+        Assert.Equal("http://img.chatapp.example/uploads/char_tel_img/sakura_101.png", DialScene.s_ImgUrl);
         tap("応答");
         until(() => !loaded(Constants.SCENE_DIAL), 20);
 
@@ -58,15 +59,21 @@ public class CallTests : AppTest
     }
 
     [Fact]
-    public void aTappedAlarmPlaysTheAlarmCallThenTheFriendList()
+    public void aTappedAlarmPlaysTheAlarmCallThenTheFriendListAndChatRepliesAgain()
     {
         registerUser();
+        markChatSeen();
         Host.LaunchCharId = "1";
         start(Constants.SCENE_DIAL);
 
         untilShown("text m_TxtName: さくらのモーニングコール");
         until(() => output().Contains(">>> AudioSource PLAYING"));
         until(() => loaded(Constants.SCENE_FRIEND_LIST), 20);
-        untilShown("text m_TxtName: さくら");
+        Assert.False(loaded(Constants.SCENE_DIAL));
+        tap("さくら");
+        until(() => loaded(Constants.SCENE_CHAT));
+        type("m_InputField", "こんにちは");
+        tap("送信");
+        untilShown("こんにちは！今日もいい天気だね。");
     }
 }

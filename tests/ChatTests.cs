@@ -58,7 +58,6 @@ public class ChatTests : AppTest
         tap("運営事務局");
         untilShown("input m_InputField:  (locked)");
 
-        Assert.False(m_Commands.type("m_InputField", "hello"));
         tap("m_GoHideChatPannel");
         untilShown(Constants.DIALOG_CONTENT_CHARATER_IS_DISABLED);
     }

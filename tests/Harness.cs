@@ -201,14 +201,19 @@ public abstract class AppTest : IDisposable
     protected void openQuietChat()
     {
         registerUser("太郎");
+        markChatSeen();
+        start(Constants.SCENE_FRIEND_LIST);
+        tap("さくら");
+        until(() => loaded(Constants.SCENE_CHAT));
+    }
+
+    protected static void markChatSeen()
+    {
         DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + "1", Constants.Completion.TRUE);
         for (int id = 1; id <= 4; id++)
         {
             MessageQueueHelper.getInstance().addReadNotification("1", id);
         }
-        start(Constants.SCENE_FRIEND_LIST);
-        tap("さくら");
-        until(() => loaded(Constants.SCENE_CHAT));
     }
 
     #endregion

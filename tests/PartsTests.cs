@@ -18,11 +18,14 @@ public class PartsTests : AppTest
     [Fact]
     public void imageLoaderLoadsFromAUrlToAFileByLastModifiedAndFromTheFileWithItsCache()
     {
-        string url = "http://img.chatapp.example/uploads/test/a.png";
+        string url = "http://img.chatapp.example/uploads/char_icon/sakura.png";
         Texture2D fromUrl = null;
         ImageLoader.getInstance().loadImageFromURL(url, tex => fromUrl = tex);
         until(() => fromUrl != null);
         Assert.True(fromUrl.width > 0);
+        ImageLoader.getInstance().loadImageFromURL(url + "x", tex => fromUrl = null);
+        until(() => output().Contains("[loadImageFromURL] " + url + "x failed"));
+        Assert.NotNull(fromUrl);
 
         string path = Path.Combine(Path.GetTempPath(), "image" + Guid.NewGuid().ToString("N") + ".png");
         bool? saved = null;

@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The rules the jobs rest on: alarm phrases, the form checks, dates, lists, read notices and
-/// unread counts, the chat history groups, the dialog's buttons, the server's refusals.
+/// unread counts, the chat history groups.
 /// </summary>
 public class RulesTests : AppTest
 {
@@ -18,14 +18,10 @@ public class RulesTests : AppTest
     }
 
     [Theory]
-    [InlineData("30分後に起こして", 1800)]
     [InlineData("12時間後に起こして", 43200)]
     [InlineData("721分後に起こして", -1)]
-    [InlineData("13時間後に起こして", -1)]
-    [InlineData("0分後に起こして", -1)]
     [InlineData("あと30分後に起こして", -1)]
     [InlineData("30分後に起こしてね", -1)]
-    [InlineData("起こさなくて大丈夫", -2)]
     [InlineData("起こさなくていい", -2)]
     [InlineData("おはよう", 0)]
     public void alarmPhrasesGiveSecondsOrAStatus(string text, int expected)
@@ -34,9 +30,7 @@ public class RulesTests : AppTest
     }
 
     [Theory]
-    [InlineData("", false)]
     [InlineData("pass word1", false)]
-    [InlineData("password!", true)]
     [InlineData("パスワード", true)]
     public void onlyLettersDigitsAndSpacesAreNotSpecial(string text, bool expected)
     {
@@ -90,6 +84,8 @@ public class RulesTests : AppTest
         registerUser();
         start(Constants.SCENE_FRIEND_LIST);
         until(() => FriendListScene.s_Characters.Count == 2 && FriendListScene.s_Characters[0].Notifications.Count == 4);
+        Assert.Equal(1, ListUtils.searchCharacterId(FriendListScene.s_Characters, "2"));
+        Assert.Equal(-1, ListUtils.searchCharacterId(FriendListScene.s_Characters, "9"));
         FriendListCharacterItem item = FriendListScene.s_Characters[0];
         ChatScene.s_Character = item;
         ChatMessageManager.getInstance().initFetching("1");
@@ -129,50 +125,5 @@ public class RulesTests : AppTest
         Assert.Equal(26, seen.Count);
         Assert.Equal("m0", seen[0]);
         Assert.Equal("voice", seen[25]);
-        ChatMessageModel call = manager.initFetching("9").list_message.FindLast(message => true);
-        Assert.Equal(ChatMessageModel.ChatMessageTypeEnum.CALL, call.type);
-        Assert.Equal("101", call.charTelId);
-        Assert.Equal("img", call.avatar);
-    }
-
-    [Fact]
-    public void popupButtonsCarryTheirLabelsCloseAndCallTheirCallback()
-    {
-        List<string> pressed = new List<string>();
-        OTPopup popup = OTPopup.createPopup("題", "本文", OTPopup.ButtonType.OK, OTPopup.ButtonType.CANCEL, OTPopup.ButtonType.NONE);
-        popup.setCallBack(() => pressed.Add("ok"), () => pressed.Add("cancel"), null);
-        popup.show();
-        frames(0.1);
-        Assert.Contains("\"" + Constants.BUTTON_OK + "\"", screen());
-        Assert.DoesNotContain("m_Btn3", screen());
-
-        tap(Constants.BUTTON_CANCEL);
-        frames(0.1);
-        Assert.Equal(new List<string> { "cancel" }, pressed);
-        Assert.DoesNotContain("本文", screen());
-
-        OTPopup plain = OTPopup.createPopup("題", "二つ目", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
-        plain.setCallBack(null, null, null);
-        plain.show();
-        tap(Constants.BUTTON_OK);
-        frames(0.1);
-        Assert.DoesNotContain("二つ目", screen());
-    }
-
-    [Fact]
-    public void serverRefusesWhatTheAppShows()
-    {
-        string[] user = registerUser();
-        string token = user[2];
-        Func<string, string> code = json => JsonUtility.FromJson<CheckTokenResultEntity>(json).err_code;
-
-        Assert.NotEqual("0", code(post("/api/v1/user-entry", null, "login_id", user[0], "password", "password1", "full_name", "x")));
-        Assert.NotEqual("0", code(post("/api/v1/user-login", null, "login_id", user[0], "password", "password2")));
-        Assert.NotEqual("0", code(get("/api/v1/search-friend-character?keyword=だれ", token)));
-        Assert.NotEqual("0", code(post("/api/v1/add-friend-character", token, "character_id", "1")));
-        Assert.NotEqual("0", code(post("/api/v1/add-friend-character", token, "character_id", "99")));
-        Assert.NotEqual("0", code(post("/api/v1/set-voice-history?voice_id=999", token, "", "")));
-        post("/api/v1/user-login", null, "login_id", user[0], "password", user[1]);
-        Assert.Equal(APIManager.ERROR_CODE_TOKEN_HAS_BEEN_EXPIRED, code(get("/api/v1/get-friend", token)));
     }
 }

@@ -11,6 +11,7 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -21,8 +22,6 @@ namespace AppServer
     /// <summary>Starts the server in-process; each Start has its own users, tokens, friends and call history.</summary>
     public static class AppServerHost
     {
-        public const string TokenError = "002-006";
-
         /// <summary>Starts listening on 127.0.0.1:port (0 = any free port, see app.Urls); stop with StopAsync/DisposeAsync.</summary>
         public static WebApplication Start(int port)
         {
@@ -48,19 +47,23 @@ namespace AppServer
             public List<JsonObject> History = new List<JsonObject>(); // newest first
         }
 
+        private const string TokenError = "002-006";
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private static readonly byte[] PngBytes = MakePng();
         private static readonly byte[] WavBytes = MakeWav();
 
         private readonly object m_Lock = new object();
         private readonly List<JsonObject> m_Chars;
+        private readonly HashSet<string> m_Files;
         private readonly List<User> m_Users = new List<User>();
         private readonly string m_LastModified = DateTime.UtcNow.ToString("R");
         private int m_NextId = 1;
 
         public Server(string dataFile)
         {
-            m_Chars = JsonNode.Parse(File.ReadAllText(dataFile))["characters"].AsArray().Select(n => n.AsObject()).ToList();
+            string data = File.ReadAllText(dataFile);
+            m_Chars = JsonNode.Parse(data)["characters"].AsArray().Select(n => n.AsObject()).ToList();
+            m_Files = Regex.Matches(data, "/uploads/([^\"]+)").Select(m => m.Groups[1].Value).ToHashSet();
         }
 
         public void Map(WebApplication app)
@@ -182,6 +185,10 @@ namespace AppServer
             });
             Api(app, "POST", "update-info", true, (q, f, u) =>
             {
+                if (f.ContainsKey("login_id") && m_Users.Any(x => x != u && x.LoginId == f["login_id"].ToString()))
+                {
+                    return Err("001-001", "このログインIDは既に使われています");
+                }
                 if (f.ContainsKey("login_id")) u.LoginId = f["login_id"];
                 if (f.ContainsKey("password")) u.Password = f["password"];
                 if (f.ContainsKey("full_name")) u.FullName = f["full_name"];
@@ -192,7 +199,7 @@ namespace AppServer
             {
                 string ext = Path.GetExtension(path ?? "").ToLowerInvariant();
                 bool image = ext == ".png" || ext == ".jpg" || ext == ".jpeg";
-                if (!image && ext != ".mp3" && ext != ".wav")
+                if (!m_Files.Contains(path ?? ""))
                 {
                     ctx.Response.StatusCode = 404;
                     return;
@@ -223,7 +230,7 @@ namespace AppServer
                         user = m_Users.FirstOrDefault(x => x.Token == t);
                         if (user == null)
                         {
-                            return Err(AppServerHost.TokenError, "トークンが無効です。再度ログインしてください");
+                            return Err(TokenError, "トークンが無効です。再度ログインしてください");
                         }
                     }
                     return handler(ctx.Request.Query, form, user);
