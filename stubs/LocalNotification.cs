@@ -5,8 +5,6 @@ public static class LocalNotification
 {
     public enum NotificationExecuteMode
     {
-        Inexact,
-        Exact,
         ExactAndAllowWhileIdle
     }
 

@@ -164,7 +164,7 @@ public class PartsTests : AppTest
         target.transform.position = new Vector3(5, 6, 0);
 
         until(() => dot.rectTransform.localPosition.y != 0f, 2);
-        Assert.True(Mathf.Abs(dot.rectTransform.localPosition.y) <= 6f);
+        Assert.True(Math.Abs(dot.rectTransform.localPosition.y) <= 6f);
         Assert.Equal(target.transform.position, linker.transform.position);
     }
 

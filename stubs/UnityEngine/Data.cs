@@ -24,10 +24,8 @@ public static class PlayerPrefs
     internal static void Load(string file) => s_Store = File.Exists(file) ? JsonUtility.FromJson<Store>(File.ReadAllText(file)) ?? new() : new();
 
     public static int GetInt(string key, int defaultValue = 0) => s_Store.ints.GetValueOrDefault(key, defaultValue);
-    public static float GetFloat(string key, float defaultValue = 0f) => s_Store.floats.GetValueOrDefault(key, defaultValue);
     public static string GetString(string key, string defaultValue = "") => s_Store.strings.GetValueOrDefault(key, defaultValue);
     public static void SetInt(string key, int value) => Set(key, () => s_Store.ints[key] = value);
-    public static void SetFloat(string key, float value) => Set(key, () => s_Store.floats[key] = value);
     public static void SetString(string key, string value) => Set(key, () => s_Store.strings[key] = value);
     public static bool HasKey(string key) => s_Store.ints.ContainsKey(key) || s_Store.floats.ContainsKey(key) || s_Store.strings.ContainsKey(key);
 
@@ -40,14 +38,6 @@ public static class PlayerPrefs
     }
 
     private static bool Forget(string key) => s_Store.ints.Remove(key) | s_Store.floats.Remove(key) | s_Store.strings.Remove(key);
-
-    public static void DeleteKey(string key)
-    {
-        if (Forget(key))
-        {
-            Save();
-        }
-    }
 
     public static void DeleteAll()
     {

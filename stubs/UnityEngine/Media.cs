@@ -45,9 +45,8 @@ public static class ImageConversion
 public sealed class Sprite : Object
 {
     public Texture2D texture { get; private set; }
-    public Rect rect { get; private set; }
 
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture, rect = rect };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture };
 }
 
 public sealed class AudioClip : Object
@@ -90,12 +89,11 @@ public sealed class AudioSource : Behaviour
     private bool m_Playing;
     private float m_StartedAt;
     private float m_Offset;
-    private float m_OneShotUntil;
 
     public AudioClip clip { get => m_Clip; set => m_Clip = value; }
     public bool loop { get => m_Loop; set => m_Loop = value; }
     public float volume { get => m_Volume; set => m_Volume = value; }
-    public bool isPlaying => m_Playing && m_Clip != null && (m_Loop || time < m_Clip.length) || Time.now < m_OneShotUntil;
+    public bool isPlaying => m_Playing && m_Clip != null && (m_Loop || time < m_Clip.length);
 
     public float time
     {
@@ -116,11 +114,8 @@ public sealed class AudioSource : Behaviour
     public void Stop()
     {
         m_Playing = false;
-        m_Offset = m_OneShotUntil = 0f;
+        m_Offset = 0f;
     }
-
-    // Plays beside the clip, which it leaves as it is.
-    public void PlayOneShot(AudioClip clip, float volumeScale) => m_OneShotUntil = Math.Max(m_OneShotUntil, Time.now + clip.length);
 }
 
 // The screen's camera: world positions are screen pixels.

@@ -186,8 +186,6 @@ public class Transform : Component, IEnumerable
         }
     }
 
-    public void SetParent(Transform parent) => SetParent(parent, true);
-
     // A root made a child leaves its scene's roots; a child made a root joins its old root's scene.
     public void SetParent(Transform parent, bool worldPositionStays)
     {

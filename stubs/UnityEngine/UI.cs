@@ -67,8 +67,7 @@ public class ScrollRect : UIBehaviour
     public enum MovementType
     {
         Unrestricted,
-        Elastic,
-        Clamped
+        Elastic
     }
 
     public class ScrollRectEvent : UnityEvent<Vector2>
@@ -83,8 +82,11 @@ public class ScrollRect : UIBehaviour
     public RectTransform content { get => m_Content; set => m_Content = value; }
     public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
     public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-    public Vector2 velocity { get; set; }
-    public void StopMovement() => velocity = Vector2.zero;
+
+    // Nothing scrolls by itself here: there is no movement to stop.
+    public void StopMovement()
+    {
+    }
 
     // 1 is the top, 0 the bottom; setting it moves the content over the part that does not fit.
     public float verticalNormalizedPosition

@@ -8,13 +8,11 @@ public struct Vector2(float x, float y)
     public float x = x;
     public float y = y;
 
-    public static Vector2 zero => new(0f, 0f);
     public static Vector2 one => new(1f, 1f);
     public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
     public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
-    public override string ToString() => $"({x:F2}, {y:F2})";
 }
 
 public struct Vector3(float x, float y, float z)
@@ -28,7 +26,6 @@ public struct Vector3(float x, float y, float z)
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => new(Mathf.Lerp(a.x, b.x, t), Mathf.Lerp(a.y, b.y, t), Mathf.Lerp(a.z, b.z, t));
-    public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 }
 
 public struct Rect(float x, float y, float width, float height)
@@ -71,5 +68,4 @@ public static class Mathf
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float Sin(float f) => MathF.Sin(f);
-    public static float Abs(float f) => Math.Abs(f);
 }
