@@ -116,9 +116,9 @@ namespace Player
             string[] parts = words.Split(' ');
             for (int i = parts.Length - 1; i > 0; i--)
             {
+                string name = string.Join(" ", parts, 0, i);
                 foreach (GameObject root in Host.Roots().ToList())
                 {
-                    string name = string.Join(" ", parts, 0, i);
                     Transform target = root.name == name ? root.transform : Scenes.find(root.transform, name);
                     if (target == null)
                     {

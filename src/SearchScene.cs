@@ -46,7 +46,7 @@ public class SearchScene : BaseScene
                 if (resultEntity != null)
                 {
                     SearchCharacterResultEntity searchCharacterResultEntity = (SearchCharacterResultEntity)resultEntity;
-                    if (searchCharacterResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS && searchCharacterResultEntity.data.result != null)
+                    if (searchCharacterResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
                     {
                         showResult(searchCharacterResultEntity.data.result);
                     }

@@ -15,7 +15,6 @@ public static class PlayerPrefs
     private sealed class Store
     {
         public Dictionary<string, int> ints = new();
-        public Dictionary<string, float> floats = new();
         public Dictionary<string, string> strings = new();
     }
 
@@ -27,17 +26,16 @@ public static class PlayerPrefs
     public static string GetString(string key, string defaultValue = "") => s_Store.strings.GetValueOrDefault(key, defaultValue);
     public static void SetInt(string key, int value) => Set(key, () => s_Store.ints[key] = value);
     public static void SetString(string key, string value) => Set(key, () => s_Store.strings[key] = value);
-    public static bool HasKey(string key) => s_Store.ints.ContainsKey(key) || s_Store.floats.ContainsKey(key) || s_Store.strings.ContainsKey(key);
+    public static bool HasKey(string key) => s_Store.ints.ContainsKey(key) || s_Store.strings.ContainsKey(key);
 
     // A key holds one kind of value.
     private static void Set(string key, Action set)
     {
-        Forget(key);
+        s_Store.ints.Remove(key);
+        s_Store.strings.Remove(key);
         set();
         Save();
     }
-
-    private static bool Forget(string key) => s_Store.ints.Remove(key) | s_Store.floats.Remove(key) | s_Store.strings.Remove(key);
 
     public static void DeleteAll()
     {
