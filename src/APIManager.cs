@@ -127,7 +127,7 @@ public class APIManager : Singleton<APIManager>
     public IEnumerator searchCharacter(string tokenId, string keyword, APICallback callback)
     {
         WWWForm form = new WWWForm();
-        string url = "http://api.chatapp.example/api/v1/search-friend-character" + "?" + "keyword=" + keyword;
+        string url = "http://api.chatapp.example/api/v1/search-friend-character" + "?" + "keyword=" + Uri.EscapeDataString(keyword);
         
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
@@ -267,7 +267,7 @@ public class APIManager : Singleton<APIManager>
         headers.Add(TOKEN_ID, tokenId);
         string url = "http://api.chatapp.example/api/v1/get-return-chat" + "?"
                    + PARAM_CHARACTER_ID + characterId + PARAM_AND_SYMBOL
-                   + PARAM_TEXT + keyword;
+                   + PARAM_TEXT + Uri.EscapeDataString(keyword);
         WWW www = new WWW(url, null, headers);
 
         yield return www;
@@ -336,7 +336,7 @@ public class APIManager : Singleton<APIManager>
         float waitToStream = 0.1F;
         WWW www = new WWW(url);
 
-        while (www.progress < wwwProgressLowerLim)
+        while (!www.isDone && www.progress < wwwProgressLowerLim)
         {
             Log.show(www.progress.ToString());
             yield return new WaitForSeconds(waitToStream);

@@ -44,12 +44,11 @@ public class BalanceCanvasScale : MonoBehaviour
 		// (1.33) against 1920x1080 (1.78).
 		if (designRatio > m_RealRatio) {
 			m_CanvasScaler.matchWidthOrHeight = 0.25f;
-			m_IsLandscape = true;
 		}
 		else {
 			m_CanvasScaler.matchWidthOrHeight = 0.75f;
-			m_IsLandscape = false;
 		}
+		m_IsLandscape = m_RealRatio > 1.0f;
 
 		m_OnScreenSizeChanged.Invoke();
 	}

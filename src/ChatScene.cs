@@ -124,6 +124,7 @@ public class ChatScene : BaseScene {
 				renderOldMessages (olderMessageGroup);
 			}
 		}
+		checkFirstChat ();
 	}
 
 	private void checkFirstChat(){
@@ -392,8 +393,6 @@ public class ChatScene : BaseScene {
 			}
             
 		}
-       
-		checkFirstChat ();
 	}
 
 	public void onBtnBackClick() {

@@ -179,8 +179,12 @@ public class ImageLoader : external.Singleton<ImageLoader>
 				{
 					File.WriteAllBytes(path, www.bytes);
 					// 兩個 LastModified 都要設定，因為在 checkOutdated 時會抓其中一個時間比較
-					File.SetCreationTime(path, DateTime.Parse(www.responseHeaders["LAST-MODIFIED"]));
-					File.SetLastWriteTime(path, DateTime.Parse(www.responseHeaders["LAST-MODIFIED"]));
+					string lastModified;
+					if (www.responseHeaders.TryGetValue("LAST-MODIFIED", out lastModified))
+					{
+						File.SetCreationTime(path, DateTime.Parse(lastModified));
+						File.SetLastWriteTime(path, DateTime.Parse(lastModified));
+					}
 				}
 				else
 				{
@@ -305,6 +309,7 @@ public class ImageLoader : external.Singleton<ImageLoader>
 					callback(null);
 				}
 			}
+			www.Dispose();
 		}
 	}
 }

@@ -112,6 +112,7 @@ public class Loading : MonoBehaviour {
 			yield return null;
 			t += Time.deltaTime;
 		}
+		canvasGroup.alpha = targetAlpha;
 
 		if (callback != null) {
 			callback(); // call embedded callback

@@ -34,6 +34,7 @@ public class LocalPushNotification : BaseScene
         {
             // An empty or null id means a normal launch rather than a tapped alarm.
             string charId = jc.CallStatic<string>("getCharId");
+            jc.Dispose();
             HandleAlarmNotification(charId);
         }
     }
@@ -80,6 +81,7 @@ public class LocalPushNotification : BaseScene
         if (jc != null)
         {
             jc.CallStatic("callBackToUnity", "Local Push Notification", "HandleLocalNotification", "Hello");
+            jc.Dispose();
         }
     }
 

@@ -93,7 +93,7 @@ public class MessageQueueHelper : BaseScene
         {
             if (s_Instance == null)
             {
-                s_Instance = new MessageQueueHelper();
+                s_Instance = new GameObject("MessageQueueHelper").AddComponent<MessageQueueHelper>();
             }
             return s_Instance;
         }
@@ -557,6 +557,7 @@ public class MessageQueueHelper : BaseScene
 		if (jc != null)
 		{
 			jc.CallStatic("SetBadgeNumber" ,count);
+			jc.Dispose();
 		}
 		Log.show("Badge number = " + count);
 	}

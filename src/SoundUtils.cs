@@ -15,6 +15,7 @@ public class SoundUtils
         if(jc != null) 
         {
             jc.CallStatic("PlayAudioFromEarPiece", enabled);
+            jc.Dispose();
         }
     }
 }

@@ -34,7 +34,7 @@ public class ChatTests : AppTest
         until(() => loaded(Constants.SCENE_DIAL));
         tap("拒否");
         until(() => !loaded(Constants.SCENE_DIAL));
-        send("元気?");
+        send("晴れ & 元気?");
         untilShown("元気だよ！");
         untilShown("太郎さんは元気？");
         send("写真みせて");
@@ -63,7 +63,7 @@ public class ChatTests : AppTest
     }
 
     [Fact]
-    public void olderMessagesComeOnPull()
+    public void olderMessagesComeOnPullAndTheGreetingOnce()
     {
         registerUser();
         ChatMessageManager.getInstance().initFetching("1");
@@ -71,13 +71,21 @@ public class ChatTests : AppTest
         {
             ChatMessageManager.getInstance().addMessage(new ChatMessageModel("old " + i, i % 2 == 0, ChatMessageModel.ChatMessageTypeEnum.TEXT), true);
         }
-        openQuietChat();
+        for (int id = 1; id <= 4; id++)
+        {
+            MessageQueueHelper.getInstance().addReadNotification("1", id);
+        }
+        start(Constants.SCENE_FRIEND_LIST);
+        tap("さくら");
         untilShown("old 24");
+        untilShown("いつでも話しかけてね。");
+        frames(2);
         int shown = messageCount();
-        Assert.True(shown < 25);
+        Assert.True(shown < 27);
 
         until(() => m_Commands.scroll("m_ScrollRect", -50f) && messageCount() > shown);
-        until(() => m_Commands.scroll("m_ScrollRect", -50f) && messageCount() == 25);
+        until(() => m_Commands.scroll("m_ScrollRect", -50f) && messageCount() == 27);
+        Assert.Single(all<ChatItem>(), item => item.TxtContent != null && item.TxtContent.text == "いつでも話しかけてね。");
     }
 
     [Fact]

@@ -51,6 +51,12 @@ public class PartsTests : AppTest
         until(() => first != null && second != null);
         Assert.Same(first, second);
         Assert.Equal(fromUrl.width, first.width);
+
+        saved = null;
+        ImageLoader.getInstance().loadImageFromURLToLocal(new Uri(path).AbsoluteUri, path + ".copy", ok => saved = ok);
+        until(() => saved != null);
+        Assert.Equal(png, File.ReadAllBytes(path + ".copy"));
+        File.Delete(path + ".copy");
         File.Delete(path);
     }
 
@@ -114,7 +120,7 @@ public class PartsTests : AppTest
         serialize(wide, "m_OnScreenSizeChanged", new UnityEngine.Events.UnityEvent());
         frames(0.1);
         Assert.Equal(0.25f, wideScaler.matchWidthOrHeight);
-        Assert.True(wide.IsLandscape);
+        Assert.False(wide.IsLandscape);
     }
 
     [Fact]

@@ -68,6 +68,7 @@ public class RulesTests : AppTest
     public void readNoticesAreSavedOnceAndNotShownAgain()
     {
         MessageQueueHelper helper = MessageQueueHelper.getInstance();
+        Assert.NotNull(helper.gameObject);
         helper.addReadNotification("7", 3);
         helper.addReadNotification("7", 3);
         helper.addReadNotification("7", 5);

@@ -92,6 +92,8 @@ public class AndroidJavaClass(string className)
         return methodName == "getCharId" && Host.LaunchCharId is T id ? id : default;
     }
 
+    public void Dispose() { }
+
     private void Record(string methodName, object[] args)
     {
         string call = className + "." + methodName + "(" + string.Join(", ", args.Select(arg => arg == null ? "null" : Convert.ToString(arg, CultureInfo.InvariantCulture))) + ")";
