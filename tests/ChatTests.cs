@@ -71,10 +71,8 @@ public class ChatTests : AppTest
         {
             ChatMessageManager.getInstance().addMessage(new ChatMessageModel("old " + i, i % 2 == 0, ChatMessageModel.ChatMessageTypeEnum.TEXT), true);
         }
-        for (int id = 1; id <= 4; id++)
-        {
-            MessageQueueHelper.getInstance().addReadNotification("1", id);
-        }
+        markChatSeen();
+        DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + "1", Constants.Completion.FALSE);   // notices seen, greeting not
         start(Constants.SCENE_FRIEND_LIST);
         tap("さくら");
         untilShown("old 24");

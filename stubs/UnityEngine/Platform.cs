@@ -92,6 +92,7 @@ public class AndroidJavaClass(string className)
         return methodName == "getCharId" && Host.LaunchCharId is T id ? id : default;
     }
 
+    // No native reference is held here, so there is nothing to release.
     public void Dispose() { }
 
     private void Record(string methodName, object[] args)
