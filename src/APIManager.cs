@@ -27,9 +27,9 @@ public class APIManager : Singleton<APIManager>
     public IEnumerator register(string loginId, string password, string fullname, APICallback callback)
     {
         WWWForm form = new WWWForm();
-        form.AddField("login_id", loginId);
-        form.AddField("password", password);
-        form.AddField("full_name", fullname);
+        form.AddField(LOGIN_ID, loginId);
+        form.AddField(PASSWORD, password);
+        form.AddField(FULLNAME, fullname);
         string registerUrl = "http://api.chatapp.example/api/v1/user-entry";
         // Post the URL to the site
         WWW www = new WWW(registerUrl, form.data, form.headers);
@@ -127,7 +127,7 @@ public class APIManager : Singleton<APIManager>
     public IEnumerator searchCharacter(string tokenId, string keyword, APICallback callback)
     {
         WWWForm form = new WWWForm();
-        string url = "http://api.chatapp.example/api/v1/search-friend-character" + "?" + "keyword=" + Uri.EscapeDataString(keyword);
+        string url = "http://api.chatapp.example/api/v1/search-friend-character" + PARAM_QUESTION_MARK + PARAM_KEYWORD + Uri.EscapeDataString(keyword);
         
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
@@ -197,7 +197,7 @@ public class APIManager : Singleton<APIManager>
         WWWForm form = new WWWForm();
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
-        string url = "http://api.chatapp.example/api/v1/get-voice-history" + "?" + "char_id=" + characterId;
+        string url = "http://api.chatapp.example/api/v1/get-voice-history" + PARAM_QUESTION_MARK + PARAM_CHARACTER_ID + characterId;
         WWW www = new WWW(url, null, headers);
 
         yield return www;
@@ -232,7 +232,7 @@ public class APIManager : Singleton<APIManager>
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
 
-        string url = "http://api.chatapp.example/api/v1/set-voice-history" + "?" + "voice_id=" + voiceId;
+        string url = "http://api.chatapp.example/api/v1/set-voice-history" + PARAM_QUESTION_MARK + PARAM_VOICE_ID + voiceId;
 
         WWW www = new WWW(url, form.data, headers);
 
@@ -265,7 +265,7 @@ public class APIManager : Singleton<APIManager>
         WWWForm form = new WWWForm();
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
-        string url = "http://api.chatapp.example/api/v1/get-return-chat" + "?"
+        string url = "http://api.chatapp.example/api/v1/get-return-chat" + PARAM_QUESTION_MARK
                    + PARAM_CHARACTER_ID + characterId + PARAM_AND_SYMBOL
                    + PARAM_TEXT + Uri.EscapeDataString(keyword);
         WWW www = new WWW(url, null, headers);
@@ -300,7 +300,7 @@ public class APIManager : Singleton<APIManager>
         WWWForm form = new WWWForm();
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
-        string url = "http://api.chatapp.example/api/v1/get-alarm-voice" + "?"
+        string url = "http://api.chatapp.example/api/v1/get-alarm-voice" + PARAM_QUESTION_MARK
                         + PARAM_CHARACTER_ID + characterId;
 
         WWW www = new WWW(url, null, headers);
@@ -397,7 +397,7 @@ public class APIManager : Singleton<APIManager>
         WWWForm form = new WWWForm();
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
-        string url = "http://api.chatapp.example/api/v1/get-chat-first-time" + "?" + "char_id=" + characterId;
+        string url = "http://api.chatapp.example/api/v1/get-chat-first-time" + PARAM_QUESTION_MARK + PARAM_CHARACTER_ID + characterId;
         WWW www = new WWW(url, null, headers);
 
         yield return www;
@@ -430,7 +430,7 @@ public class APIManager : Singleton<APIManager>
         WWWForm form = new WWWForm();
         var headers = form.headers;
         headers.Add(TOKEN_ID, tokenId);
-        string url = "http://api.chatapp.example/api/v1/get-notice"  + "?" + "char_id=" + characterId;
+        string url = "http://api.chatapp.example/api/v1/get-notice"  + PARAM_QUESTION_MARK + PARAM_CHARACTER_ID + characterId;
         WWW www = new WWW(url, null, headers);
 
         yield return www;

@@ -40,10 +40,10 @@ public class BaseScene : MonoBehaviour
     /// </summary>
     protected void showDialogUnknownError()
     {
-        OTPopup popup = OTPopup.createPopup("エラー", "もう一度ログインしてください", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        OTPopup popup = OTPopup.createPopup(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_UNKNOWN, OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
         popup.setCallBack(delegate ()
         {
-            SceneManager.LoadScene("Login");
+            SceneManager.LoadScene(Constants.SCENE_LOGIN);
         }, null, null);
         popup.show();
     }
@@ -55,7 +55,7 @@ public class BaseScene : MonoBehaviour
     {
         if(!ConnectionUtils.isNetworkAvailable())
         {
-            showDialogWithDefaultCallback("エラー", "インターネット状況を\n確認する。");
+            showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_NO_NETWORK_CONNECTION);
             return false;
         }
         return true;
@@ -126,7 +126,7 @@ public class BaseScene : MonoBehaviour
         {
             if (userId.Trim().Length == 0 || password.Trim().Length == 0)
             {
-                showDialogWithDefaultCallback("エラー", "全て項目を入力してください。");
+                showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_EMPTY_FIELD);
                 return false;
             }
         }
@@ -135,29 +135,29 @@ public class BaseScene : MonoBehaviour
 
             if (userName.Trim().Length == 0 || userId.Trim().Length == 0 || password.Trim().Length == 0)
             {
-                showDialogWithDefaultCallback("エラー", "全て項目を入力してください。");
+                showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_EMPTY_FIELD);
                 return false;
             }
         }
         
 
         // Lengths are measured after Trim, so " abc " counts as 3 characters and is rejected.
-        if (userId.Trim().Length < 4 || userId.Trim().Length > 12)
+        if (userId.Trim().Length < Constants.FIELD_ID_MIN_LENGTH || userId.Trim().Length > Constants.FIELD_ID_MAX_LENGTH)
         {
-            showDialogWithDefaultCallback("エラー", "IDを4～12文字で\n入力してください。");
+            showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_ID_4_12_CHARACTERS);
             return false;
         }
 
-        if (password.Trim().Length < 8 || password.Trim().Length > 16)
+        if (password.Trim().Length < Constants.FIELD_PASSWORD_MIN_LENGTH || password.Trim().Length > Constants.FIELD_PASSWROD_MAX_LENGTH)
         {
-            showDialogWithDefaultCallback("エラー", "パスワードを8～16文字で\n入力してください。");
+            showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_PASSWORD_8_16_CHARACTERS);
             return false;
         }
         // Spaces inside the trimmed password pass, because the allowed set includes the space
         // character.
         if (StringUtils.containsSpecialCharacters(password.Trim()))
         {
-            showDialogWithDefaultCallback("エラー", "パスワードが正しくありません。");
+            showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_PASSWORD_CONTAINS_SPECIAL_CHARACTERS);
             return false;
         }
 

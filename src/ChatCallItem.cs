@@ -83,6 +83,6 @@ public class ChatCallItem : MonoBehaviour
 	public void onClick()
 	{
 		DialScene.setDataFromChat(DialScene.FromScene.CHAT, CharTelId, CharImg, string.Empty, VoiceData);
-		SceneManager.LoadScene("Dial", LoadSceneMode.Additive);
+		SceneManager.LoadScene(Constants.SCENE_DIAL, LoadSceneMode.Additive);
 	}
 }

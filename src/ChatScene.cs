@@ -128,7 +128,7 @@ public class ChatScene : BaseScene {
 	}
 
 	private void checkFirstChat(){
-		if (DBManager.getIntValue ("PLAYER_PREFS_CHARACTER_FIRST_CHAT" + m_CharId) == Constants.Completion.TRUE) {
+		if (DBManager.getIntValue (Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + m_CharId) == Constants.Completion.TRUE) {
 			// not first chat
 			showSceneTransitionLoading ();
 			MessageQueueHelper.getInstance().showNotifications (m_CharId);
@@ -154,7 +154,7 @@ public class ChatScene : BaseScene {
 
 		m_TxtHeader.text = (s_Character as FriendListCharacterItem).TxtName.text;
 
-		if ((s_Character as FriendListCharacterItem).Status == 2) {
+		if ((s_Character as FriendListCharacterItem).Status == (int) Constants.ChatStatus.DISABLED) {
 			InputField.interactable = false;
 		}
 	}
@@ -224,7 +224,7 @@ public class ChatScene : BaseScene {
 			} else if (m_Messages[0].type == MessageQueueHelper.MessageType.CALL) {
 				createCallResponseMessage (m_Messages [0]);
 				DialScene.setDataFromChat (DialScene.FromScene.CHAT, m_Messages [0].charTelId, m_Messages [0].charImg, m_Messages [0].telName, m_Messages [0].voiceData);
-				SceneManager.LoadScene ("Dial", LoadSceneMode.Additive);
+				SceneManager.LoadScene (Constants.SCENE_DIAL, LoadSceneMode.Additive);
 				MessageQueueHelper.getInstance().removeMessageFromQueue (charId);
 			}
 
@@ -397,7 +397,7 @@ public class ChatScene : BaseScene {
 
 	public void onBtnBackClick() {
 		Loading.hideLoading ();
-        SceneManager.UnloadScene("Chat");
+        SceneManager.UnloadScene(Constants.SCENE_CHAT);
 		MessageQueueHelper.getInstance ().savedUnReadMessage (m_CharId, m_Messages.Count);
 	}
 
@@ -417,8 +417,8 @@ public class ChatScene : BaseScene {
 	}
 
 	public void onChatRangeClick() {
-        if ((s_Character as FriendListCharacterItem).Status == 2) {
-            OTPopup received_dlg = OTPopup.createPopup (string.Empty, "送信専用のアカウントです。", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        if ((s_Character as FriendListCharacterItem).Status == (int) Constants.ChatStatus.DISABLED) {
+            OTPopup received_dlg = OTPopup.createPopup (Constants.DIALOG_TITLE_EMPTY, Constants.DIALOG_CONTENT_CHARATER_IS_DISABLED, OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
             received_dlg.setCallBack(null, null, null);
             received_dlg.show ();
         }

@@ -214,16 +214,16 @@ public class DialScene : BaseScene
         Loading.hideLoading();
         m_IsCheckAllowed = false;
         m_AudioSource.Stop();
-        OTPopup popup = OTPopup.createPopup("エラー", "インターネット状況を\n確認する。", OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
+        OTPopup popup = OTPopup.createPopup(Constants.DIALOG_TITLE_ERROR, Constants.DIALOG_ERROR_NO_NETWORK_CONNECTION, OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
         popup.setCallBack(() =>
             {
                 if (s_FromScene == FromScene.CHAT || s_FromScene == FromScene.DIAL_HISTORY)
                 {
-                    SceneManager.UnloadScene("Dial");
+                    SceneManager.UnloadScene(Constants.SCENE_DIAL);
                 }
                 else if (s_FromScene == FromScene.ALARM_NOTIFICATION)
                 {
-                    SceneManager.LoadScene("FriendList");
+                    SceneManager.LoadScene(Constants.SCENE_FRIEND_LIST);
                 }
             }, null, null);
         popup.show();
@@ -258,7 +258,7 @@ public class DialScene : BaseScene
                     if (setVoiceHistoryResultEntity.data.result == 1)
                     {
                         Log.show("Set new voice history");
-                        SceneManager.UnloadScene("Dial");
+                        SceneManager.UnloadScene(Constants.SCENE_DIAL);
                         if (DialHistoryScene.s_Instance != null)
                         {
                             DialHistoryScene.s_Instance.getDialHistory();
@@ -266,12 +266,12 @@ public class DialScene : BaseScene
                     }
                     else
                     {
-                        showErrorMessage("エラー", setVoiceHistoryResultEntity.err_msg);
+                        showErrorMessage(Constants.DIALOG_TITLE_ERROR, setVoiceHistoryResultEntity.err_msg);
                     }
                 }
                 else
                 {
-                    showErrorMessage("エラー", errorMsg);
+                    showErrorMessage(Constants.DIALOG_TITLE_ERROR, errorMsg);
                 }
             }));
     }
@@ -282,7 +282,7 @@ public class DialScene : BaseScene
         OTPopup popup = OTPopup.createPopup(title, message, OTPopup.ButtonType.OK, OTPopup.ButtonType.NONE, OTPopup.ButtonType.NONE);
         popup.setCallBack(() =>
             {
-                SceneManager.UnloadScene("Dial");
+                SceneManager.UnloadScene(Constants.SCENE_DIAL);
             }, null, null);
         popup.show();
     }
@@ -325,7 +325,7 @@ public class DialScene : BaseScene
                         }
                         else
                         {
-                            showDialogWithDefaultCallback("エラー", errorMsg);
+                            showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, errorMsg);
                         }
                     }));
             }
@@ -352,11 +352,11 @@ public class DialScene : BaseScene
         {
             if (m_GoBtnAnswer.active)
             {
-                SceneManager.UnloadScene("Dial");
+                SceneManager.UnloadScene(Constants.SCENE_DIAL);
             }
             else if (isNetworkAvailable())
             { // receiving a call
-                string token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+                string token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
                 Log.show("Token loaded");
                 Loading.showLoadingFull(null);
 				StartCoroutine(APIManager.getInstance().checkToken(token, (IBaseResultEntity checkTokenBaseResultEntity, string errorMsg) =>
@@ -364,20 +364,20 @@ public class DialScene : BaseScene
                         CheckTokenResultEntity checkTokenResultEntity = (CheckTokenResultEntity)checkTokenBaseResultEntity;
                         if (checkTokenResultEntity != null)
                         {
-                            if (checkTokenResultEntity.err_code == "0")
+                            if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
                             {
                                 callSetVoiceHistoryAPI(s_CharTelId.ToString(), token);
                             }
                             else
                             {
                                 // renew token
-                                StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString("PLAYER_PREFS_USER_ID"), PlayerPrefs.GetString("PLAYER_PREFS_PASSWORD"), (IBaseResultEntity loginBaseResultEntity, string errorMessage) =>
+                                StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString(Constants.PLAYER_PREFS_USER_ID), PlayerPrefs.GetString(Constants.PLAYER_PREFS_PASSWORD), (IBaseResultEntity loginBaseResultEntity, string errorMessage) =>
                                     {
                                         LoginResultEntity loginResultEntity = (LoginResultEntity)loginBaseResultEntity;
                                         if (loginResultEntity != null && loginResultEntity.data.result != null)
                                         {
                                             DBManager.saveUserInfo(loginResultEntity, null);
-                                            token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+                                            token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
                                             Log.show("Renew token");
                                             callSetVoiceHistoryAPI(s_CharTelId.ToString(), token);
                                         }
@@ -399,7 +399,7 @@ public class DialScene : BaseScene
         }
         else if (s_FromScene == FromScene.ALARM_NOTIFICATION)
         {
-            SceneManager.LoadScene("FriendList");
+            SceneManager.LoadScene(Constants.SCENE_FRIEND_LIST);
         }
     }
 }

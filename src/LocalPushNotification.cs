@@ -107,7 +107,7 @@ public class LocalPushNotification : BaseScene
     {
         if (isNetworkAvailable())
         {
-            string token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+            string token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
             Loading.showLoadingFull();
             StartCoroutine(APIManager.getInstance().checkToken(token,
                 (tokenBaseeResultEntity, errorMsg) =>
@@ -117,13 +117,13 @@ public class LocalPushNotification : BaseScene
                     if (tokenResultEntity != null)
                     {
                         // An err_code of "0" means the token is still accepted.
-                        if(tokenResultEntity.err_code == "0")
+                        if(tokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
                         {
                             callGetAlarmAPI(charId, token);
                         }
                         else
                         {
-                            StartCoroutine(APIManager.getInstance().logIn(UnityEngine.PlayerPrefs.GetString("PLAYER_PREFS_USER_ID"), UnityEngine.PlayerPrefs.GetString("PLAYER_PREFS_PASSWORD"), 
+                            StartCoroutine(APIManager.getInstance().logIn(UnityEngine.PlayerPrefs.GetString(Constants.PLAYER_PREFS_USER_ID), UnityEngine.PlayerPrefs.GetString(Constants.PLAYER_PREFS_PASSWORD), 
                             (loginBaseResultEntity, errorMessage) =>
                             {
                                 LoginResultEntity loginResultEntity = (LoginResultEntity)loginBaseResultEntity;
@@ -132,13 +132,13 @@ public class LocalPushNotification : BaseScene
                                     DBManager.saveUserInfo(loginResultEntity);
                                     // Re-read because saveUserInfo has just stored the renewed
                                     // token.
-                                    token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+                                    token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
                                     Log.show("Renew token");
                                     callGetAlarmAPI(charId, token);
                                 }
                                 else
                                 {
-                                    SceneManager.LoadScene("Login");
+                                    SceneManager.LoadScene(Constants.SCENE_LOGIN);
                                     Loading.hideLoading();
                                 }
                             }));
@@ -146,7 +146,7 @@ public class LocalPushNotification : BaseScene
                     }
                     else
                     {
-                        SceneManager.LoadScene("Login");
+                        SceneManager.LoadScene(Constants.SCENE_LOGIN);
                         Loading.hideLoading();
                     }
                 }));
@@ -169,7 +169,7 @@ public class LocalPushNotification : BaseScene
                             {
                                 DialScene.setDataFromAlarmNotification(DialScene.FromScene.ALARM_NOTIFICATION, charId,
                                     getAlarmResultEntity.data.result.char_img, getAlarmResultEntity.data.result.tel_name, getAlarmResultEntity.data.result.voice_data);
-                                SceneManager.LoadScene("Dial");
+                                SceneManager.LoadScene(Constants.SCENE_DIAL);
                                 Log.show("LocalPushNotification move to DialScene");
                             }
                         }
@@ -185,7 +185,7 @@ public class LocalPushNotification : BaseScene
     {
         Debug.Log("Unity HandleNIFTYNotification() " + message);
         
-        SceneManager.LoadScene("FriendList");
+        SceneManager.LoadScene(Constants.SCENE_FRIEND_LIST);
 
     }
 }

@@ -147,9 +147,9 @@ public class MessageQueueHelper : BaseScene
 
 				if (message.content != null)
 				{
-					if (message.content.Contains("【user】"))
+					if (message.content.Contains(Constants.USER_REPLACEMENT))
 					{
-						message.content = message.content.Replace("【user】", DBManager.getUserName());
+						message.content = message.content.Replace(Constants.USER_REPLACEMENT, DBManager.getUserName());
 					}
 				}
 
@@ -217,24 +217,24 @@ public class MessageQueueHelper : BaseScene
 		{
 			if (isNetworkAvailable())
 			{
-				var token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+				var token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
 				ChatScene.getInstance().showWaiting();
 				StartCoroutine(APIManager.getInstance().checkToken(token, delegate (IBaseResultEntity tokenBaseResultEntity, string errorMsg) {
 					var checkTokenResultEntity = (CheckTokenResultEntity) tokenBaseResultEntity;
 					if (checkTokenResultEntity != null)
 					{
-						if (checkTokenResultEntity.err_code == "0")
+						if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
 						{
 							callGetFirstChatAPI(token, charId);
 						}
 						else
 						{
-							StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString("PLAYER_PREFS_USER_ID"), PlayerPrefs.GetString("PLAYER_PREFS_PASSWORD"), delegate(IBaseResultEntity loginBaseResultEntity, string errorMessage) {
+							StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString(Constants.PLAYER_PREFS_USER_ID), PlayerPrefs.GetString(Constants.PLAYER_PREFS_PASSWORD), delegate(IBaseResultEntity loginBaseResultEntity, string errorMessage) {
 								var loginResultEntity = (LoginResultEntity) loginBaseResultEntity;
 								if (loginResultEntity != null && loginResultEntity.data.result != null)
 								{
 									DBManager.saveUserInfo(loginResultEntity, null);
-									token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+									token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
 									Log.show("Renew token");
 									callGetFirstChatAPI(token, charId);
 								}
@@ -260,7 +260,7 @@ public class MessageQueueHelper : BaseScene
 				if (resultEntity != null)
 				{
 					var getFirstChatResultEntity = (GetFirstChatResultEntity) resultEntity;
-					if (getFirstChatResultEntity.err_code == "0")
+					if (getFirstChatResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
 					{
 						var first_chat_text_1 = getFirstChatResultEntity.data.result.first_chat_text_1;
 						var first_chat_text_2 = getFirstChatResultEntity.data.result.first_chat_text_2;
@@ -273,17 +273,17 @@ public class MessageQueueHelper : BaseScene
 							addMessageToQueue(charId, new Message(first_chat_text_2, MessageType.TEXT));
 						}
 						Log.show("Update first chat charId = " + charId);
-						DBManager.setValue("PLAYER_PREFS_CHARACTER_FIRST_CHAT" + charId, Constants.Completion.TRUE);
+						DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_FIRST_CHAT + charId, Constants.Completion.TRUE);
 						showNotifications(charId);
 					}
 					else
 					{
-						showDialogWithDefaultCallback("エラー", getFirstChatResultEntity.err_msg);
+						showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, getFirstChatResultEntity.err_msg);
 					}
 				}
 				else
 				{
-					showDialogWithDefaultCallback("エラー", errorMsg);
+					showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, errorMsg);
 				}
 			}));
 		}
@@ -295,13 +295,13 @@ public class MessageQueueHelper : BaseScene
 		{
 			if (isNetworkAvailable())
 			{
-				var token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+				var token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
 				ChatScene.getInstance().showWaiting();
 				StartCoroutine(APIManager.getInstance().checkToken(token, delegate (IBaseResultEntity tokenBaseResultEntity, string errorMsg) {
 					var checkTokenResultEntity = (CheckTokenResultEntity) tokenBaseResultEntity;
 					if (checkTokenResultEntity != null)
 					{
-						if (checkTokenResultEntity.err_code == "0")
+						if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
 						{
 							if (StringUtils.checkAlarmString(content) != Constants.AlarmStatus.NONE)
 							{
@@ -314,12 +314,12 @@ public class MessageQueueHelper : BaseScene
 						}
 						else
 						{
-							StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString("PLAYER_PREFS_USER_ID"), PlayerPrefs.GetString("PLAYER_PREFS_PASSWORD"), delegate(IBaseResultEntity loginBaseResultEntity, string errorMessage) {
+							StartCoroutine(APIManager.getInstance().logIn(PlayerPrefs.GetString(Constants.PLAYER_PREFS_USER_ID), PlayerPrefs.GetString(Constants.PLAYER_PREFS_PASSWORD), delegate(IBaseResultEntity loginBaseResultEntity, string errorMessage) {
 								var loginResultEntity = (LoginResultEntity) loginBaseResultEntity;
 								if (loginResultEntity != null && loginResultEntity.data.result != null)
 								{
 									DBManager.saveUserInfo(loginResultEntity, null);
-									token = DBManager.getStringValue("PLAYER_PREFS_TOKEN");
+									token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
 									Log.show("Renew token");
 									if (StringUtils.checkAlarmString(content) != Constants.AlarmStatus.NONE)
 									{
@@ -357,14 +357,14 @@ public class MessageQueueHelper : BaseScene
 						var type = getChatResultEntity.data.result.type;
 						Log.show("Return chat type: " + type);
 						var items = getChatResultEntity.data.result.content;
-						if (type == 0)
+						if (type == (int) Constants.ChatResponseType.NONE)
 						{
 							if (!string.IsNullOrEmpty(items[0].chat_miss_message))
 							{
 								addMessageToQueue(charId, new Message(items[0].chat_miss_message, MessageType.TEXT));
 							}
 						}
-						else if (type == 1 || type == 2 || type == 3)
+						else if (type == (int) Constants.ChatResponseType.NORMAL || type == (int) Constants.ChatResponseType.QUESTION || type == (int) Constants.ChatResponseType.SPECIAL)
 						{
 							for (var i = 0; i < items.Count; i++)
 							{
@@ -382,7 +382,7 @@ public class MessageQueueHelper : BaseScene
 								}
 							}
 						}
-						else if (type == 4)
+						else if (type == (int) Constants.ChatResponseType.CALL)
 						{
 							addMessageToQueue(charId, new Message(DialScene.FromScene.CHAT, items[0].id.ToString(), items[0].char_img, items[0].tel_name, items[0].voice_data, MessageType.CALL));
 						}
@@ -390,13 +390,13 @@ public class MessageQueueHelper : BaseScene
 					else
 					{
 						ChatScene.getInstance().hideWaiting();
-						showDialogWithDefaultCallback("エラー", getChatResultEntity.err_msg);
+						showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, getChatResultEntity.err_msg);
 					}
 				}
 				else
 				{
 					ChatScene.getInstance().hideWaiting();
-					showDialogWithDefaultCallback("エラー", errorMsg);
+					showDialogWithDefaultCallback(Constants.DIALOG_TITLE_ERROR, errorMsg);
 				}
 			}));
 		}
@@ -431,14 +431,14 @@ public class MessageQueueHelper : BaseScene
 							else if (seconds == Constants.AlarmStatus.CANCEL)
 							{
 								// Cancel alarm
-								LocalPushNotification.CancelLocalNotification(id, seconds, "Alarm", "アラームがあります！", true, true, true, "ic_logo", charId);
+								LocalPushNotification.CancelLocalNotification(id, seconds, "Alarm", Constants.NOTIFICATION_ALARM_DEFAULT, true, true, true, Constants.APP_ICON_NAME, charId);
 								Log.show("Cancel alarm charId = " + charId);
 								addMessageToQueue(charId,  new Message(getAlarmResultEntity.data.result.alert_cancel_message, MessageType.TEXT));
 							}
 							else
 							{
 								// Alarm
-								LocalPushNotification.ScheduleAlarmNotification(id, seconds, "Alarm", "アラームがあります！", true, true, true, "ic_logo", charId);
+								LocalPushNotification.ScheduleAlarmNotification(id, seconds, "Alarm", Constants.NOTIFICATION_ALARM_DEFAULT, true, true, true, Constants.APP_ICON_NAME, charId);
 								Log.show("Set alarm charId = " + charId + ", seconds = " + seconds);
 								addMessageToQueue(charId,  new Message(getAlarmResultEntity.data.result.alert_set_message, MessageType.TEXT));
 							}
@@ -479,7 +479,7 @@ public class MessageQueueHelper : BaseScene
 
 	public void addReadNotification(string charId, int notiId)
 	{
-		var jsonString = DBManager.getStringValue("PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS" + charId);
+		var jsonString = DBManager.getStringValue(Constants.PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS + charId);
 		var item = JsonUtility.FromJson<Notifications>(jsonString);
 		if (item == null)
 		{
@@ -490,12 +490,12 @@ public class MessageQueueHelper : BaseScene
 			item.Ids.Add(notiId);
 		}
 		var json = JsonUtility.ToJson(item);
-		DBManager.setValue("PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS" + charId, json);
+		DBManager.setValue(Constants.PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS + charId, json);
 	}
 
 	public Notifications getSavedNotifications(string charId)
 	{
-		var jsonString = DBManager.getStringValue("PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS" + charId);
+		var jsonString = DBManager.getStringValue(Constants.PLAYER_PREFS_CHARACTER_READ_NOTIFICATIONS + charId);
 		var item = JsonUtility.FromJson<Notifications>(jsonString);
 		if (item == null)
 		{
@@ -506,7 +506,7 @@ public class MessageQueueHelper : BaseScene
 
 	public void savedUnReadMessage(string charId, int count)
 	{
-		DBManager.setValue("PLAYER_PRERS_CHARACTER_UNREAD_MESSAGES_COUNT" + charId, count);
+		DBManager.setValue(Constants.PLAYER_PRERS_CHARACTER_UNREAD_MESSAGES_COUNT + charId, count);
 	}
 
 	private void updateUnreadMessagesCount(string charId, int count)

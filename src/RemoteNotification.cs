@@ -16,7 +16,7 @@ public class RemoteNotification
         {
             // The key name is passed exactly as written and must match the key the native side
             // reads.
-            jc.CallStatic("SetToggle", "PLAYER_PRERS_TOOGLE", status);
+            jc.CallStatic("SetToggle", Constants.PLAYER_PRERS_TOOGLE, status);
             jc.Dispose();
         }
     }

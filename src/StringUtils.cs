@@ -34,15 +34,13 @@ public class StringUtils
     /// </summary>
     public static int checkAlarmString(string alarmStr)
     {
-        string partial1 = "分後に起こして";
-        string partial2 = "時間後に起こして";
-        if (alarmStr.Contains(partial1) || alarmStr.Contains(partial2))
+        if (alarmStr.Contains(Constants.ALARM_SUFFIX_MINUTE) || alarmStr.Contains(Constants.ALARM_SUFFIX_HOUR))
         {
             int number = -1;
             int maxTime = 12 * 60 * 60;
-            if (alarmStr.Contains(partial1))
+            if (alarmStr.Contains(Constants.ALARM_SUFFIX_MINUTE))
             {
-                number = parseInt(alarmStr, partial1);
+                number = parseInt(alarmStr, Constants.ALARM_SUFFIX_MINUTE);
                 if(number > 0 && number * 60 <= maxTime)
                 {
                     return number * 60;
@@ -52,9 +50,9 @@ public class StringUtils
                     return Constants.AlarmStatus.FAILURE;
                 }
             }
-            else if (alarmStr.Contains(partial2))
+            else if (alarmStr.Contains(Constants.ALARM_SUFFIX_HOUR))
             {
-                number = parseInt(alarmStr, partial2);
+                number = parseInt(alarmStr, Constants.ALARM_SUFFIX_HOUR);
                 if(number > 0 && number * 60 * 60 <= maxTime)
                 {
                     return number * 60 * 60;
@@ -65,7 +63,7 @@ public class StringUtils
                 }
             }
         }
-        else if (alarmStr.Equals("起こさなくて大丈夫") || alarmStr.Equals("起こさなくていい"))
+        else if (alarmStr.Equals(Constants.ALARM_CANCEL) || alarmStr.Equals(Constants.ALARM_CANCEL_NEW))
         {
             return Constants.AlarmStatus.CANCEL;
         }
