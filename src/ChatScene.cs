@@ -200,7 +200,7 @@ public class ChatScene : BaseScene {
 
 		ChatMessageManager.getInstance ().addMessage (new ChatMessageModel (content, true, ChatMessageModel.ChatMessageTypeEnum.TEXT), true);
        
-		GameObject itemPrefabs = Instantiate (m_GoUserMessage) as GameObject;
+		GameObject itemPrefabs = Instantiate (m_GoUserMessage);
 
 		ChatItem userMessage = itemPrefabs.GetComponent<ChatItem>();
 		userMessage.TxtContent.text = content;
@@ -240,7 +240,7 @@ public class ChatScene : BaseScene {
 	}
 
 	private void createTextResponseMessage(string message) {
-		GameObject itemPrefabs = Instantiate (m_GoCharacterTextMessage) as GameObject;
+		GameObject itemPrefabs = Instantiate (m_GoCharacterTextMessage);
 
 		ChatItem characterMessage = itemPrefabs.GetComponent<ChatItem>();
 		characterMessage.TxtContent.text = message;
@@ -249,7 +249,7 @@ public class ChatScene : BaseScene {
 	}
 
 	private void createCallResponseMessage(MessageQueueHelper.Message message) {
-		GameObject itemPrefabs = Instantiate (m_GoCharacterCallMessage) as GameObject;
+		GameObject itemPrefabs = Instantiate (m_GoCharacterCallMessage);
 
 		ChatCallItem callMessage = itemPrefabs.GetComponent<ChatCallItem>();
 		callMessage.init (message.charTelId, message.charImg, message.voiceData);
@@ -258,7 +258,7 @@ public class ChatScene : BaseScene {
 	}
 
 	private void createUrlResponseMessage(string message) {
-		GameObject itemPrefabs = Instantiate (m_GoCharacterUrlMessage) as GameObject;
+		GameObject itemPrefabs = Instantiate (m_GoCharacterUrlMessage);
 
 		ChatUrlItem characterMessage = itemPrefabs.GetComponent<ChatUrlItem>();
 		characterMessage.TxtContent.text = message;
@@ -267,7 +267,7 @@ public class ChatScene : BaseScene {
 	}
 
 	private void createImageResponseMessage(string url) {
-		GameObject itemPrefabs = Instantiate (m_GoCharacterImageMessage) as GameObject;
+		GameObject itemPrefabs = Instantiate (m_GoCharacterImageMessage);
 
 		ChatItem characterMessage = itemPrefabs.GetComponent<ChatItem>();
 		characterMessage.loadImgFromUrl (url);
@@ -330,7 +330,7 @@ public class ChatScene : BaseScene {
 	}
 
 	public void showWaiting() {
-		m_GoWaitingInstance = Instantiate (m_GoWaiting) as GameObject;
+		m_GoWaitingInstance = Instantiate (m_GoWaiting);
 		StartCoroutine (addMessageToScrollView (m_GoWaitingInstance, this.MESSAGE_FORWARD_TIME));
 	}
 
@@ -356,28 +356,28 @@ public class ChatScene : BaseScene {
 			GameObject itemPrefabs = null;
 
 			if (chatMessage.is_mychat) {
-				itemPrefabs = Instantiate (m_GoUserMessage, m_GoMessageContainer.transform, false) as GameObject;
+				itemPrefabs = Instantiate (m_GoUserMessage, m_GoMessageContainer.transform, false);
 				ChatItem userMessageItemScript = itemPrefabs.GetComponent<ChatItem> ();
 				userMessageItemScript.TxtContent.text = chatMessage.message;
 			} else {
 				switch (chatMessage.type) {
 				case ChatMessageModel.ChatMessageTypeEnum.TEXT:
-					itemPrefabs = Instantiate (m_GoCharacterTextMessage, m_GoMessageContainer.transform, false) as GameObject;
+					itemPrefabs = Instantiate (m_GoCharacterTextMessage, m_GoMessageContainer.transform, false);
 					ChatItem characterMessageItemScript = itemPrefabs.GetComponent<ChatItem> ();
 					characterMessageItemScript.TxtContent.text = chatMessage.message;
 					break;
 				case ChatMessageModel.ChatMessageTypeEnum.IMAGE:
-					itemPrefabs = Instantiate (m_GoCharacterImageMessage, m_GoMessageContainer.transform, false) as GameObject;
+					itemPrefabs = Instantiate (m_GoCharacterImageMessage, m_GoMessageContainer.transform, false);
 					ChatItem characterImageMessageItemScript = itemPrefabs.GetComponent<ChatItem> ();
 					characterImageMessageItemScript.loadImgFromUrl (chatMessage.message);
 					break;
 				case ChatMessageModel.ChatMessageTypeEnum.URL:
-					itemPrefabs = Instantiate (m_GoCharacterUrlMessage, m_GoMessageContainer.transform, false) as GameObject;
+					itemPrefabs = Instantiate (m_GoCharacterUrlMessage, m_GoMessageContainer.transform, false);
 					ChatUrlItem characterUrlMessageItemScript = itemPrefabs.GetComponent<ChatUrlItem> ();
 					characterUrlMessageItemScript.TxtContent.text = chatMessage.message;
 					break;
 				case ChatMessageModel.ChatMessageTypeEnum.CALL:
-					itemPrefabs = Instantiate (m_GoCharacterCallMessage, m_GoMessageContainer.transform, false) as GameObject;
+					itemPrefabs = Instantiate (m_GoCharacterCallMessage, m_GoMessageContainer.transform, false);
 					ChatCallItem characterCallMessageItemScript = itemPrefabs.GetComponent<ChatCallItem> ();
 					characterCallMessageItemScript.init (chatMessage.charTelId, chatMessage.avatar, chatMessage.message);
 					break;

@@ -19,8 +19,7 @@ public class DateTimeUtils
         {
             // Invariant culture keeps parsing of the server format independent of the device
             // locale.
-            DateTime dateTime = DateTime.ParseExact(strDateTime, FORMAT_SERVER, CultureInfo.InvariantCulture);
-            return dateTime;
+            return DateTime.ParseExact(strDateTime, FORMAT_SERVER, CultureInfo.InvariantCulture);
         }
         catch (Exception)
         {

@@ -61,7 +61,7 @@ public class DialHistoryScene : BaseScene
 
         foreach (GetDialHistoryResultEntity.Item call in calls)
         {
-            GameObject itemObject = Instantiate(m_GoDialHistoryItem, m_GoListContainer.transform, false) as GameObject;
+            GameObject itemObject = Instantiate(m_GoDialHistoryItem, m_GoListContainer.transform, false);
             DialHistoryItem item = itemObject.GetComponent<DialHistoryItem>();
             item.setData(call);
             item.Callback = () =>

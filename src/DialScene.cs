@@ -366,7 +366,7 @@ public class DialScene : BaseScene
                         {
                             if (checkTokenResultEntity.err_code == APIManager.ERROR_CODE_SUCCESS)
                             {
-                                callSetVoiceHistoryAPI(s_CharTelId.ToString(), token);
+                                callSetVoiceHistoryAPI(s_CharTelId, token);
                             }
                             else
                             {
@@ -379,7 +379,7 @@ public class DialScene : BaseScene
                                             DBManager.saveUserInfo(loginResultEntity, null);
                                             token = DBManager.getStringValue(Constants.PLAYER_PREFS_TOKEN);
                                             Log.show("Renew token");
-                                            callSetVoiceHistoryAPI(s_CharTelId.ToString(), token);
+                                            callSetVoiceHistoryAPI(s_CharTelId, token);
                                         }
                                         else
                                         {

@@ -52,7 +52,7 @@ public class FriendListScene : BaseScene
 
         for (int i = 0; i < friends.Count; i++)
         {
-            GameObject itemObject = Instantiate(m_GoFriendListItem, m_GoListContainer.transform, false) as GameObject;
+            GameObject itemObject = Instantiate(m_GoFriendListItem, m_GoListContainer.transform, false);
             FriendListCharacterItem item = itemObject.GetComponent<FriendListCharacterItem>();
             item.setData(friends[i], i);
             item.Callback = () =>

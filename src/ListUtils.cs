@@ -9,7 +9,6 @@ public class ListUtils
     /// </summary>
     public static int searchCharacterId(List<FriendListCharacterItem> list, string charId)
     {
-        int index = -1;
         for (int i = 0; i < list.Count; i++)
         {
             if (charId.Equals(list[i].Id.ToString()))
@@ -18,7 +17,7 @@ public class ListUtils
             }
         }
 
-        return index;
+        return -1;
     }
 
     public static bool isInList(List<int> list, int id)

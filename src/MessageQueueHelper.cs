@@ -539,8 +539,7 @@ public class MessageQueueHelper : BaseScene
 			{
 				try
 				{
-					var count = int.Parse(strCount);
-					totalCount += count;
+					totalCount += int.Parse(strCount);
 				}
 				catch
 				{

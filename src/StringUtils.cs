@@ -83,8 +83,7 @@ public class StringUtils
         {
             return Constants.AlarmStatus.FAILURE;
         }
-        string str = container;
-        str = str.Replace(partial, string.Empty);
+        string str = container.Replace(partial, string.Empty);
         try
         {
             return Int32.Parse(str);
