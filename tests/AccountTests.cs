@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-4, 13-15: the start, terms of use, register, log in, the refused token, update info, offline.
+/// The start, terms of use, register, log in, the refused token, update info, offline.
 /// </summary>
 public class AccountTests : AppTest
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 9-11: a voice call, the call history, the launch from a tapped alarm.
+/// A voice call, the call history, the launch from a tapped alarm.
 /// </summary>
 public class CallTests : AppTest
 {

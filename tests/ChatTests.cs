@@ -4,7 +4,7 @@ using Player;
 using Xunit;
 
 /// <summary>
-/// Jobs 7 and 8: chat with its history, greeting, notices and replies; alarms set by chat.
+/// Chat with its history, greeting, notices and replies; alarms set by chat.
 /// </summary>
 public class ChatTests : AppTest
 {

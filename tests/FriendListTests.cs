@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 5, 6 and 12: the friend list, search and add, a tapped remote notification.
+/// The friend list, search and add, a tapped remote notification.
 /// </summary>
 public class FriendListTests : AppTest
 {

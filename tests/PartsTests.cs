@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 16 and 17: ImageLoader and the UI parts.
+/// ImageLoader and the UI parts.
 /// </summary>
 public class PartsTests : AppTest
 {
