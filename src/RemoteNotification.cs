@@ -14,8 +14,7 @@ public class RemoteNotification
         AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
         if (jc != null)
         {
-            // The key name is passed exactly as written and must match the key the native side
-            // reads.
+            // The key, with its spelling, must match the key the native side reads.
             jc.CallStatic("SetToggle", Constants.PLAYER_PRERS_TOOGLE, status);
             jc.Dispose();
         }
